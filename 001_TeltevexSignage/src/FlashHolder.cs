@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Microsoft.Win32;
 
 using f_in_box__lib;
+using AxQTOControlLib;
 
 using Teltevex.Client.GUI.Controls;
 using Teltevex.Client.GUI.ThreadSafe;

@@ -239,10 +239,10 @@ namespace Teltevex.Signage
         {
             if (MyPlaylistsFolder == null)
             {
-                MyPlaylistsFolder = AppSettings.ContentFolder + "Playlists\\";
+                MyPlaylistsFolder = AppSettings.ContentFolder + "Playlists" + Path.DirectorySeparatorChar;
                 if (AppSettings.AllowCopyLocal && !IsLocal(MyPlaylistsFolder))
                 {
-                    string strTemp = Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + "\\Teltevex\\" + AppSettings.AppName + "\\Playlists\\";
+                    string strTemp = Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "Teltevex", AppSettings.AppName, "Playlists") + Path.DirectorySeparatorChar;
                     CopyFolder(MyPlaylistsFolder, strTemp);
                     MyPlaylistsFolder = strTemp;
                 }
@@ -257,12 +257,12 @@ namespace Teltevex.Signage
         {
             if (MyFeedCacheFolder == null)
             {
-                MyFeedCacheFolder = AppSettings.ContentFolder + "FeedCache\\";
+                MyFeedCacheFolder = AppSettings.ContentFolder + "FeedCache" + Path.DirectorySeparatorChar;
                 // Unlike playlists and media, the feed cache is not copied. It only moves to a
                 // local folder.
                 if (AppSettings.AllowCopyLocal && !IsLocal(MyFeedCacheFolder))
                 {
-                    string strTemp = Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + "\\Teltevex\\" + AppSettings.AppName + "\\FeedCache\\";
+                    string strTemp = Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "Teltevex", AppSettings.AppName, "FeedCache") + Path.DirectorySeparatorChar;
                     MyFeedCacheFolder =  strTemp;
                 }
                 if (!Directory.Exists(MyFeedCacheFolder))
@@ -280,10 +280,10 @@ namespace Teltevex.Signage
         {
             if (MyMediaFolder == null)
             {
-                MyMediaFolder = AppSettings.ContentFolder + "Media\\";
+                MyMediaFolder = AppSettings.ContentFolder + "Media" + Path.DirectorySeparatorChar;
                 if (AppSettings.AllowCopyLocal && !IsLocal(MyMediaFolder))
                 {
-                    string strTemp = Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + "\\Teltevex\\" + AppSettings.AppName + "\\Media\\";
+                    string strTemp = Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "Teltevex", AppSettings.AppName, "Media") + Path.DirectorySeparatorChar;
                     CopyFolder(MyMediaFolder, strTemp);
                     MyMediaFolder = strTemp;
                 }

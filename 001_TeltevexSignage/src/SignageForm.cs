@@ -208,10 +208,12 @@ namespace Teltevex.Signage
 			MyNews.Ended += new EventHandler(MyNews_Ended);
 
 			#region Ticker & Info
+			MyInfoBar = new InfoBar();
 			Controls.Add(MyInfoBar);
 			MyInfoBar.BringToFront();
 			MyInfoBar.OnPopupComplete += new SimpleEventHandler(MyInfoBar_OnPopupComplete);
 
+			MyTickerBar = new TickerBar();
 			Controls.Add(MyTickerBar);
 			MyTickerBar.BringToFront();
 			MyTickerBar.OnPopupComplete += new SimpleEventHandler(MyTickerBar_OnPopupComplete);

@@ -10,7 +10,6 @@ using Teltevex.Client;
 using Teltevex.Client.GUI;
 using System.Threading;
 using Teltevex.Client.GUI.Utilities;
-using Teltevex.Client.GUI.Catalog;
 using Teltevex.Client.GUI.Controls;
 using Teltevex.Client.TouchGUI;
 using Teltevex.Signage.Players;

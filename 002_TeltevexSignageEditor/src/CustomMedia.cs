@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.Drawing;
 using System.Windows.Forms;
+using Teltevex.Signage.Signs;
 
 namespace Teltevex.SignageEditor
 {

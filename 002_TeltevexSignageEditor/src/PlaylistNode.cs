@@ -6,7 +6,7 @@ using System.Text;
 using Teltevex.Client;
 using Teltevex.Client.GUI;
 using Teltevex.Client.GUI.Controls;
-using Teltevex.Client.Net.Caching;
+using Teltevex.Signage;
 
 
 namespace Teltevex.SignageEditor

@@ -121,7 +121,7 @@ namespace Teltevex.SignageEditor
 			{
 				if(Names[i].EndsWith(".xml"))
 				{
-					Files.Add(Names[i].ToLower(),null);
+					Files.Add(Names[i].ToLower(),Names[i]);
 				}
 			}
 			for(int i=0;i<this.Nodes.Count;i++)
@@ -149,7 +149,7 @@ namespace Teltevex.SignageEditor
 				{
 					try
 					{
-						System.IO.File.Delete((String)Enumerator.Key);
+						System.IO.File.Delete((String)Enumerator.Value);
 					}
 					catch{}
 				}

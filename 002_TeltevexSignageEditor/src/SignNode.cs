@@ -7,7 +7,7 @@ using Teltevex.Client;
 using Teltevex.Client.GUI;
 using Teltevex.Client.GUI.Controls;
 using Teltevex.Client.GUI.ThreadSafe;
-using Teltevex.Client.Net.Caching;
+using Teltevex.Signage.Signs;
 
 
 namespace Teltevex.SignageEditor

@@ -1,7 +1,10 @@
 namespace Teltevex.SignageEditor
 {
     public delegate void MediaCreateHandler(Teltevex.Client.GUI.Controls.Tree MyTree, string Filename, System.Xml.XmlDocument Doc);
-    interface IMedia {
+}
+namespace Teltevex.Signage.Signs
+{
+    public interface IMedia {
         string MediaType {
             get;
         }
@@ -17,9 +20,15 @@ namespace Teltevex.SignageEditor
         Clock,
         Flash,
         TextEffect,
-        Weather
+        Weather,
+        MediaStream,
+        News,
+        Web,
+        TimeDate
     }
-
+}
+namespace Teltevex.Signage
+{
     public enum InfoBarPostions {
         None = 0,
         Left,
@@ -34,6 +43,9 @@ namespace Teltevex.SignageEditor
         PopupTop,
         PopupBottom
     }
+}
+namespace Teltevex.Signage.Signs
+{
     /// <summary>
     /// None is 0 here too, so an unset effect defaults to None rather than Static.
     /// </summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using Teltevex.Signage.Signs;
 
 namespace Teltevex.SignageEditor
 {

@@ -9,6 +9,8 @@ using System.Windows.Forms;
 using System.Xml;
 using Teltevex.Client;
 using Teltevex.Client.GUI;
+using ThreadSafe = Teltevex.Client.GUI.ThreadSafe;
+using User = Teltevex.Client.User;
 using Teltevex.Client.TouchGUI;
 using Teltevex.Signage.Signs;
 using Timer = System.Threading.Timer;

@@ -2,9 +2,6 @@ using System;
 using System.Windows.Forms;
 
 using Teltevex.Signage.Signs;
-using Teltevex.Client.Common;
-using Teltevex.Client.Common.XML;
-using Teltevex.Client.Dialogs;
 using Teltevex.Client.GUI.Controls;
 using Teltevex.Client.GUI.ThreadSafe;
 using System.Threading;

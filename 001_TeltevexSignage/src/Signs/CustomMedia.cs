@@ -4,7 +4,6 @@ using System;
 using System.Drawing;
 using System.Xml;
 using Teltevex.Client.GUI;
-using Teltevex.Signage.Interfaces;
 
 #endregion
 

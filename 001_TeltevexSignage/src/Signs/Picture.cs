@@ -4,6 +4,8 @@ using System.Threading;
 using System.Windows.Forms;
 using Teltevex.Client;
 using Teltevex.Client.GUI;
+using ThreadSafe = Teltevex.Client.GUI.ThreadSafe;
+using User = Teltevex.Client.User;
 using Timer = System.Threading.Timer;
 
 namespace Teltevex.Signage.Signs

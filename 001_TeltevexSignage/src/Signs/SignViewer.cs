@@ -4,6 +4,7 @@ using System.Drawing;
 using Teltevex.Client;
 using Teltevex.Client.GUI;
 using Teltevex.Client.GUI.Controls;
+using ThreadSafe = Teltevex.Client.GUI.ThreadSafe;
 
 namespace Teltevex.Signage.Signs
 {

@@ -3,7 +3,6 @@
 using System.Collections;
 using System.IO;
 using System.Xml;
-using Teltevex.Signage.Interfaces;
 
 #endregion
 

@@ -6,8 +6,6 @@ using System.Windows.Forms;
 using Teltevex.Client;
 using Teltevex.Client.GUI;
 using Teltevex.Client.GUI.ThreadSafe;
-using Teltevex.Client.Imaging;
-using Teltevex.Client.Imaging.Files;
 
 using Teltevex.Signage.Signs;
 
