@@ -492,6 +492,9 @@ namespace Teltevex.Signage
 				Built.Append(" infobarlogo=\""+Tools.XmlEncode(InfoBarLogo)+"\"");
 				Built.Append(" infoclockstyle=\""+Tools.XmlEncode(InfoClockStyle)+"\"");
 				Built.Append(" infoclocktwentyfourhour=\""+InfoTwentyFourHour+"\"");
+			}
+			if (ShowTickerBar!=TickerBarPostions.None)
+			{
 				if (!ShowTickerBarLogo)
 					Built.Append(" showtickerbarlogo=\"false\"");
 				Built.Append(" showtickerbar=\""+ShowTickerBar+"\"");
@@ -627,7 +630,7 @@ namespace Teltevex.Signage
 				{
 					HasInfoSigns=true;
 
-					if (HasNormalSigns)
+					if (HasNormalSigns && HasTickerSigns)
 						break;
 
 				}
@@ -637,13 +640,13 @@ namespace Teltevex.Signage
 				{
 					HasTickerSigns=true;
 
-					if (HasNormalSigns)
+					if (HasNormalSigns && HasInfoSigns)
 						break;
 				}
 				else
 				{
 					HasNormalSigns=true;
-					if (HasInfoSigns)
+					if (HasInfoSigns && HasTickerSigns)
 						break;
 				}
 
