@@ -53,7 +53,7 @@ namespace Teltevex.Tests
 		{
 			CultureInfo Old = Thread.CurrentThread.CurrentCulture;
 			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-			try { Assert.Equal(65.5, Tools.ToDouble("65.5")); }
+			try { Assert.Equal(65.5, Tools.ToDouble("65.5°F")); }
 			finally { Thread.CurrentThread.CurrentCulture = Old; }
 		}
 

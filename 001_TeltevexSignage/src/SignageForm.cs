@@ -211,11 +211,13 @@ namespace Teltevex.Signage
 			MyInfoBar = new InfoBar();
 			Controls.Add(MyInfoBar);
 			MyInfoBar.BringToFront();
+			MyInfoBar.Visible = false;
 			MyInfoBar.OnPopupComplete += new SimpleEventHandler(MyInfoBar_OnPopupComplete);
 
 			MyTickerBar = new TickerBar();
 			Controls.Add(MyTickerBar);
 			MyTickerBar.BringToFront();
+			MyTickerBar.Visible = false;
 			MyTickerBar.OnPopupComplete += new SimpleEventHandler(MyTickerBar_OnPopupComplete);
 			#endregion
 
@@ -305,9 +307,9 @@ namespace Teltevex.Signage
 		{
 			if (!this.IsDisposed)
 			{
-				if (MyUpdating.InvokeRequired)
+				if (InvokeRequired)
 				{
-					MyUpdating.Invoke(new VBool(MyUpdating.SetVisible), new object[] { IsUpdating });
+					Invoke(new VBool(MyUpdating.SetVisible), new object[] { IsUpdating });
 				}
 				else
 				{
@@ -318,9 +320,9 @@ namespace Teltevex.Signage
 				// playlist.
 				if (!IsUpdating)
 				{
-					if (MyUpdating.InvokeRequired)
+					if (InvokeRequired)
 					{
-						MyUpdating.Invoke(new VEmpty(TSResize));
+						Invoke(new VEmpty(TSResize));
 					}
 					else
 					{
@@ -384,11 +386,6 @@ namespace Teltevex.Signage
 		private void MyWMVideo_Ended(object sender, EventArgs e)
 		{
 			LoadNextSign();
-		}
-
-		~SignageForm()
-		{
-			Dispose();
 		}
 
 		#endregion
@@ -1153,6 +1150,7 @@ namespace Teltevex.Signage
 				case "Auto Update":
 					AutoUpdate.Checked = !AutoUpdate.Checked;
 					AppSettings.AutoUpdate = AutoUpdate.Checked;
+					AppSettings.Save();
 					break;
 				case "Refresh":
 					SignageClient.Refresh();

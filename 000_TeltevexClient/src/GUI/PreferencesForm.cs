@@ -39,7 +39,7 @@ namespace Teltevex.Client.GUI
 			ContentFolderBox.Width = 200;
 			Button Browse = new Button();
 			Browse.Text = "...";
-			Browse.Bounds = new Rectangle(ContentFolderBox.Right + 5, ContentFolderBox.Top, 35, ContentFolderBox.Height);
+			Browse.Bounds = new Rectangle(ContentFolderBox.Right + 5, ContentFolderBox.Top, 35, 22);
 			Browse.Click += new EventHandler(Browse_Click);
 			Controls.Add(Browse);
 

@@ -537,6 +537,7 @@ namespace Teltevex.Signage.Signs
                 " infobar=\"" + MyInfoBar + "\"" +
                 " tickerbar=\"" + MyTickerBar + "\"" +
                 " forceduration=\"" + MyForceDuration + "\"" +
+                " stretchimage=\"" + MyStretchImage + "\"" +
                 " />";
         }
     }

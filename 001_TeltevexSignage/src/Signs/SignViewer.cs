@@ -98,11 +98,15 @@ namespace Teltevex.Signage.Signs
 
         protected override void OnPaintBackground(PaintEventArgs pevent)
         {
-            // With an opaque BackColor the background is not painted. Only a partly transparent
-            // colour goes to the base painter.
+            // A partly transparent colour goes to the base painter. An opaque one is cleared here,
+            // because Mono keeps a control's back buffer, and so its last frame, between paints.
             if (BackColor.A < 255)
             {
                 base.OnPaintBackground(pevent);
+            }
+            else
+            {
+                pevent.Graphics.Clear(BackColor);
             }
         }
         protected override void OnPaint(PaintEventArgs e)
