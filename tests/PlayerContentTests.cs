@@ -420,7 +420,7 @@ namespace Teltevex.Tests
 		/// ran on a pool thread and showed the form's updating mark from there.
 		/// </summary>
 		[Fact]
-		public void RefreshInTheMenuUpdatesAfterTheTimersUpdate()
+		public void RefreshAndReportInTheMenuReachTheBackOffice()
 		{
 			MakeBackOffice();
 			Environment.SetEnvironmentVariable("TELTEVEX_BACKOFFICE", BackOffice);
@@ -437,6 +437,9 @@ namespace Teltevex.Tests
 				F.ContextMenu.MenuItems.Cast<MenuItem>().First(I => I.Text == "Refresh").PerformClick();
 				Assert.True(Pump(() => LastUpdate != Before && !SignageClient.Updating));
 				Assert.Equal("Extra.xml,Welcome.xml", Files(Content + "Playlists"));
+				SignageClient.Count("Signs", "Menu");
+				F.ContextMenu.MenuItems.Cast<MenuItem>().First(I => I.Text == "Report").PerformClick();
+				Assert.Contains("value=\"Menu\" count=\"1\"", File.ReadAllText(Directory.GetFiles(Path.Combine(BackOffice, "Reports")).Single()));
 			}
 			finally
 			{

@@ -293,7 +293,7 @@ namespace Teltevex.Tests
 				Message Click = Message.Create(Viewer.Handle, 0x205, IntPtr.Zero, IntPtr.Zero);
 				MenuShown Menu = Assert.Throws<MenuShown>(() => new RightClick().PreFilterMessage(ref Click));
 				Assert.Same(F.ContextMenu, Menu.Menu);
-				Assert.Equal("Teltevex Signage,Preferences,Refresh,License,About,TELTEVEX.com,Updates,Help,Quit", string.Join(",", F.ContextMenu.MenuItems.Cast<MenuItem>().Select(I => I.Text)));
+				Assert.Equal("Teltevex Signage,Preferences,Refresh,Report,License,About,TELTEVEX.com,Updates,Help,Quit", string.Join(",", F.ContextMenu.MenuItems.Cast<MenuItem>().Select(I => I.Text)));
 				Assert.Equal("Auto Update,Check For Updates", string.Join(",", Item(F.ContextMenu, "Updates").MenuItems.Cast<MenuItem>().Select(I => I.Text)));
 			});
 		}

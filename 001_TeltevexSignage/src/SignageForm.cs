@@ -92,6 +92,7 @@ namespace Teltevex.Signage
 			ContextMenu.MenuItems.Add(new MenuItemTitle("Teltevex Signage"));
 			ContextMenu.MenuItems.Add(new MenuItemPlus("Preferences", Tico.Settings, new EventHandler(OnMenuPress), Shortcut.F3, "F3"));
 			ContextMenu.MenuItems.Add(new MenuItemPlus("Refresh", Tico.Refresh, new EventHandler(OnMenuPress), Shortcut.F5, "F5"));
+			ContextMenu.MenuItems.Add(new MenuItemPlus("Report", Tico.Report, new EventHandler(OnMenuPress)));
 			ContextMenu.MenuItems.Add(new MenuItemPlus("License", Tico.License, new EventHandler(OnMenuPress)));
 			ContextMenu.MenuItems.Add(new MenuItemPlus("About", Tico.About, new EventHandler(OnMenuPress), Shortcut.CtrlI, "Ctrl+I"));
 			ContextMenu.MenuItems.Add(new MenuItemPlus("TELTEVEX.com", Tico.Web, new EventHandler(OnMenuPress)));

@@ -6,21 +6,12 @@ namespace Teltevex.Client.GUI
 	/// <summary>
 	/// A small notice: an optional logo above a text and an OK button.
 	/// </summary>
-	internal class NoticeForm : Form
+	internal class NoticeForm : DialogForm
 	{
 		internal NoticeForm(string Title, string Message, Image Logo, Icon NewIcon)
+			: base(Title, NewIcon)
 		{
-			Text = Title;
-			if (NewIcon != null)
-			{
-				Icon = NewIcon;
-			}
-			FormBorderStyle = FormBorderStyle.FixedDialog;
 			StartPosition = FormStartPosition.CenterScreen;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			TopMost = true;
 			BackColor = Color.Black;
 			ForeColor = Color.White;
 			ClientSize = new Size(420, 260);

@@ -6,23 +6,13 @@ namespace Teltevex.Client.GUI
 	/// <summary>
 	/// A touch PIN pad: digits, clear and OK.
 	/// </summary>
-	internal class PinPad : Form
+	internal class PinPad : DialogForm
 	{
 		private TextBox Box;
 
 		internal PinPad(Icon NewIcon)
+			: base("PIN", NewIcon)
 		{
-			Text = "PIN";
-			if (NewIcon != null)
-			{
-				Icon = NewIcon;
-			}
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			StartPosition = FormStartPosition.CenterParent;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			TopMost = true;
 			ClientSize = new Size(250, 330);
 			Font = new Font(FontFamily.GenericSansSerif, 16);
 

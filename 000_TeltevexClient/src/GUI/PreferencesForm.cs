@@ -8,7 +8,7 @@ namespace Teltevex.Client.GUI
 	/// The preferences: the content folder and the settings the AppSettings Has* flags switch on.
 	/// Apply sets them and saves.
 	/// </summary>
-	internal class PreferencesForm : Form
+	internal class PreferencesForm : DialogForm
 	{
 		internal TextBox ContentFolderBox;
 		internal CheckBox TransitionsBox;
@@ -22,18 +22,8 @@ namespace Teltevex.Client.GUI
 		private int Row = 10;
 
 		internal PreferencesForm(Icon NewIcon)
+			: base("Preferences", NewIcon)
 		{
-			Text = "Preferences";
-			if (NewIcon != null)
-			{
-				Icon = NewIcon;
-			}
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			StartPosition = FormStartPosition.CenterParent;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			TopMost = true;
 
 			ContentFolderBox = (TextBox)AddRow("Content folder", new TextBox(), AppSettings.ContentFolder);
 			ContentFolderBox.Width = 200;
