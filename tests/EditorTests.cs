@@ -368,19 +368,36 @@ namespace Teltevex.Tests
 			Assert.Equal("Extra", Names(Lobby.Nodes));
 		}
 
+		/// <summary>
+		/// The picture sits in the middle while it fits the view; zoomed past it, it starts at the
+		/// top and scrolls to its bottom edge.
+		/// </summary>
 		[Fact]
 		public void ViewImageWithZoom()
 		{
+			using (Bitmap B = new Bitmap(400, 300)) B.Save(MediaFile(Img), ImageFormat.Png);
 			Pick(Media, MediaNode(Img));
 			ImageViewer Viewer = Find<ImageViewer>(Form.ImageViewerHolder);
-			Assert.Equal(new Size(40, 30), Viewer.Size);
+			ScrollControl Scroll = Find<ScrollControl>(Form.ImageViewerHolder);
+			Assert.Equal(new Size(400, 300), Viewer.Size);
 			IconButton[] Buttons = Form.ImageViewerHolder.Controls.OfType<IconButton>().ToArray();
 			MethodInfo OnClick = typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance);
-			OnClick.Invoke(Buttons.Single(B => B.IconName == Tico.ZoomIn), new object[] { EventArgs.Empty });
+			Action<Tico, int> Zoom = delegate(Tico Button, int Times)
+			{
+				for (int i = 0; i < Times; i++) OnClick.Invoke(Buttons.Single(B => B.IconName == Button), new object[] { EventArgs.Empty });
+				Application.DoEvents();
+			};
+			Zoom(Tico.ZoomIn, 1);
 			Assert.Equal(120, Viewer.Zoom);
-			Assert.Equal(new Size(48, 36), Viewer.Size);
-			for (int i = 0; i < 2; i++) OnClick.Invoke(Buttons.Single(B => B.IconName == Tico.ZoomOut), new object[] { EventArgs.Empty });
-			Assert.Equal(new Size(32, 24), Viewer.Size);
+			Assert.Equal(new Size(480, 360), Viewer.Size);
+			Zoom(Tico.ZoomIn, 4);
+			Assert.Equal(new Size(800, 600), Viewer.Size);
+			Assert.Equal(Point.Empty, Viewer.Location);
+			typeof(Control).GetMethod("OnMouseWheel", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Scroll, new object[] { new MouseEventArgs(MouseButtons.None, 0, 0, 0, -10000) });
+			Assert.Equal(Scroll.Controls.OfType<VScrollBar>().Single().Height, Viewer.Bottom);
+			Zoom(Tico.ZoomOut, 6);
+			Assert.Equal(new Size(320, 240), Viewer.Size);
+			Assert.Equal(new Point((Scroll.Width - 320) / 2, (Scroll.Height - 240) / 2), Viewer.Location);
 			Form.ImageViewerHolder.Load(null);
 			Assert.Equal(Size.Empty, Viewer.Size);
 		}

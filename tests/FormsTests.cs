@@ -248,7 +248,7 @@ namespace Teltevex.Tests
 					}
 				};
 				Presser.Start();
-				Assert.Equal(DialogResult.OK, Panel.ShowDialog());
+				Assert.Equal(DialogResult.OK, Panel.ShowDialog(null));
 				Presser.Dispose();
 				Assert.Same(Child, Sender);
 				Assert.False(Panel.Visible);

@@ -198,7 +198,7 @@ namespace Teltevex.Tests
 		[InlineData("day", 0, -1, true)]
 		[InlineData("day", -1, 1, true)]
 		[InlineData("day", 1, -1, false)]
-		[InlineData("date", -1, 1, true)]
+		[InlineData("date", 0, 0, true)]
 		[InlineData("date", 1, 2, false)]
 		[InlineData("date", -2, -1, false)]
 		public void SignsPlayOnlyInsideTheirWindows(string Kind, int From, int To, bool Due)
@@ -360,12 +360,12 @@ namespace Teltevex.Tests
 
 		private void MakeBackOffice()
 		{
-			Write("backoffice/Locations/Lobby.xml", "<location><playlist Name=\"Welcome\" SubId=\"1\" ShowInfoBar=\"Right\" InfoBarLogo=\"logo.png\" />"
+			Write("backoffice/Locations/Lobby.xml", "<location><playlist Name=\"Welcome\" SubId=\"1\" ShowInfoBar=\"Right\" InfoBarLogo=\"Logo.png\" />"
 				+ "<playlist Name=\"Extra\" SubId=\"2\" ShowTickerBar=\"Bottom\" /></location>");
 			Write("backoffice/Playlists/1.xml", "<playlist><sign Name=\"Welcome\" Media=\"Welcome.png\" Duration=\"10\" StretchImage=\"True\" />"
 				+ "<sign Name=\"Card\" Media=\"card.xml\" /></playlist>");
 			Write("backoffice/Playlists/2.xml", "<playlist><sign Name=\"Tick\" Media=\"tick.png\" TickerBar=\"True\" /><sign Name=\"Solo\" Media=\"Welcome.png\" /></playlist>");
-			foreach (string Media in new[] { "Welcome.png", "logo.png", "tick.png", "pic.png", "unused.png" }) Write("backoffice/Media/" + Media, Media);
+			foreach (string Media in new[] { "Welcome.png", "Logo.png", "tick.png", "pic.png", "unused.png" }) Write("backoffice/Media/" + Media, Media);
 			Write("backoffice/Media/card.xml", "<custommedia><type>TextEffect</type><text>Hi</text><image>pic.png</image></custommedia>");
 			Directory.CreateDirectory(Path.Combine(BackOffice, "Commands"));
 			AppSettings.Location = "Lobby";
@@ -407,8 +407,9 @@ namespace Teltevex.Tests
 				return;
 			}
 			Assert.Equal("Extra.xml,Welcome.xml", Files(Content + "Playlists"));
-			Assert.Equal("Welcome.png,card.xml,logo.png,pic.png,tick.png", Files(Content + "Media"));
+			Assert.Equal("Logo.png,Welcome.png,card.xml,pic.png,tick.png", Files(Content + "Media"));
 			Assert.Equal("Welcome", Playlists.CurrentPlaylist.Name);
+			Assert.Equal("Logo.png", Playlists.CurrentPlaylist.InfoBarLogo);
 			Sign[] Played = { Playlists.CurrentPlaylist.NextSign(), Playlists.CurrentPlaylist.NextSign() };
 			Assert.Equal("Welcome,Card", Played[0].Name + "," + Played[1].Name);
 			Assert.True(Played[0].StretchImage);

@@ -320,17 +320,21 @@ namespace Teltevex.Tests
 					Presser.Interval = 200;
 					Presser.Tick += delegate
 					{
+						// Quit once; should the run go on, a few seconds later it ends with a failure.
+						if (Panel != null) { Presser.Stop(); throw new TimeoutException("Quit from the control panel left the form's run going"); }
 						Panel = Application.OpenForms.OfType<ControlPanel>().FirstOrDefault(P => P.Visible);
 						if (Panel == null) return;
-						Presser.Stop();
-						Panel.Controls.OfType<Button>().First(B => B.Text == "About").PerformClick();
+						Presser.Interval = 5000;
+						Panel.Controls.OfType<Button>().First(B => B.Text == "Quit").PerformClick();
 					};
 					Presser.Start();
-					F.ShowPinPad();
+					F.BeginInvoke(new MethodInvoker(F.ShowPinPad));
+					// As in Main: the run ends when the form closes.
+					Application.Run(F);
 					Presser.Dispose();
 					Assert.NotNull(Panel);
 					Assert.False(Panel.Visible);
-					Assert.StartsWith("Teltevex Signage\nVersion ", Shown.Single());
+					Assert.True(F.IsDisposed);
 				});
 			}
 			finally
@@ -410,6 +414,27 @@ namespace Teltevex.Tests
 				Assert.Contains("AutoUpdate=" + !OldAutoUpdate, File.ReadAllText(AppSettings.SettingsFile));
 				Auto.PerformClick();
 				Assert.Equal(OldAutoUpdate, AppSettings.AutoUpdate);
+			});
+		}
+
+		/// <summary>
+		/// With Auto Update on, the start says so when the back office has a newer version; off, or
+		/// up to date, it says nothing.
+		/// </summary>
+		[Theory]
+		[InlineData(true, "99.0", true)]
+		[InlineData(false, "99.0", false)]
+		[InlineData(true, null, false)]
+		public void AutoUpdateChecksAtStart(bool Auto, string Version, bool Said)
+		{
+			string Office = Path.Combine(Temp, "office");
+			Directory.CreateDirectory(Office);
+			File.WriteAllText(Path.Combine(Office, "Version.txt"), Version ?? FullForm.GetVersion().ToString());
+			Environment.SetEnvironmentVariable("TELTEVEX_BACKOFFICE", Office);
+			AppSettings.AutoUpdate = Auto;
+			RunForm(false, delegate(SignageForm F)
+			{
+				Assert.Equal(Said ? new[] { "A newer version, 99.0, is available. This is version " + FullForm.GetVersion() + "." } : new string[0], Shown.ToArray());
 			});
 		}
 

@@ -673,8 +673,8 @@ namespace Teltevex.Tests
 		[Fact]
 		public void BarsDrawTheirColourLogoAndClock()
 		{
-			Media("logo.png", Png(20, Color.Lime));
-			LoadPlaylist("infobarcolor=\"#FF0000\" infobarcolorfade=\"#FF0000\" infobarlogo=\"logo.png\" infoclockstyle=\"simple\" tickerbarcolor=\"#0000FF\" tickerbarcolorfade=\"#0000FF\" tickerbarlogo=\"logo.png\" tickerclockstyle=\"digital\"", "");
+			Media("Logo.png", Png(20, Color.Lime));
+			LoadPlaylist("infobarcolor=\"#FF0000\" infobarcolorfade=\"#FF0000\" infobarlogo=\"Logo.png\" infoclockstyle=\"simple\" tickerbarcolor=\"#0000FF\" tickerbarcolorfade=\"#0000FF\" tickerbarlogo=\"Logo.png\" tickerclockstyle=\"digital\"", "");
 			using (InfoBar I = new InfoBar { Size = new Size(200, 800) })
 			using (TickerBar T = new TickerBar { Size = new Size(1000, 100) })
 			{

@@ -282,9 +282,9 @@ namespace Teltevex.Signage
 				
 					if (Try)
 					{
-						// The date window is inclusive at both ends and is compared against the
-						// full current date and time.
-						if (CurrentDate<S.StartDate || CurrentDate>S.EndDate)
+						// The date window is inclusive at both ends: it opens at the start date's
+						// midnight and holds the whole end day.
+						if (CurrentDate<S.StartDate || CurrentDate.Date>S.EndDate)
 							Try=false;
 					}
 				}	
@@ -354,7 +354,7 @@ namespace Teltevex.Signage
 				
 					if (Try)
 					{
-						if (CurrentDate<S.StartDate || CurrentDate>S.EndDate)
+						if (CurrentDate<S.StartDate || CurrentDate.Date>S.EndDate)
 							Try=false;
 					}
 				}	
@@ -427,7 +427,7 @@ namespace Teltevex.Signage
 				
 					if (Try)
 					{
-						if (CurrentDate<S.StartDate || CurrentDate>S.EndDate)
+						if (CurrentDate<S.StartDate || CurrentDate.Date>S.EndDate)
 							Try=false;
 					}
 				}	
@@ -559,7 +559,7 @@ namespace Teltevex.Signage
 			if (Document.DocumentElement.Attributes["infoclocktwentyfourhour"]!=null)
 				MyInfoTwentyFourHour=Convert.ToBoolean(Document.DocumentElement.Attributes["infoclocktwentyfourhour"].Value);
 			if (Document.DocumentElement.Attributes["infobarlogo"]!=null)
-				MyInfoBarLogo=Document.DocumentElement.Attributes["infobarlogo"].Value.ToLower();
+				MyInfoBarLogo=Document.DocumentElement.Attributes["infobarlogo"].Value;
 			if (Document.DocumentElement.Attributes["showinfobarlogo"]!=null)
 				MyShowInfoBarLogo=Convert.ToBoolean(Document.DocumentElement.Attributes["showinfobarlogo"].Value.ToLower());
 			if (Document.DocumentElement.Attributes["showtickerbarlogo"]!=null)
@@ -605,7 +605,7 @@ namespace Teltevex.Signage
 
 			if (Document.DocumentElement.Attributes["tickerbarlogo"]!=null)
 
-				MyTickerBarLogo=Document.DocumentElement.Attributes["tickerbarlogo"].Value.ToLower();
+				MyTickerBarLogo=Document.DocumentElement.Attributes["tickerbarlogo"].Value;
 
 			XmlNodeList SignNodes=Document.GetElementsByTagName("sign");
 			

@@ -248,18 +248,31 @@ namespace Teltevex.Client.GUI
 					OpenAddress(HelpAddress);
 					break;
 				case "Check For Updates":
-					UserClient Client = new UserClient();
-					Client.Login();
-					string Current = Client.IsLoggedIn ? Client.GetCurrentVersion() : null;
-					if (Client.IsLoggedIn)
-					{
-						Client.Logout();
-					}
-					Messages.Show(this, UpdateText(Current, GetVersion()), "Check For Updates", MessageBoxIcon.Information);
+					CheckForUpdates(false);
 					break;
 				case "Quit":
 					Close();
 					break;
+			}
+		}
+
+		/// <summary>
+		/// Asks the back office for its current version and says what UpdateText gives for it;
+		/// OnlyNewer: only when that version is newer than this one.
+		/// </summary>
+		private void CheckForUpdates(bool OnlyNewer)
+		{
+			UserClient Client = new UserClient();
+			Client.Login();
+			string Current = Client.IsLoggedIn ? Client.GetCurrentVersion() : null;
+			if (Client.IsLoggedIn)
+			{
+				Client.Logout();
+			}
+			Version Latest;
+			if (!OnlyNewer || (Version.TryParse(Current, out Latest) && GetVersion() < Latest))
+			{
+				Messages.Show(this, UpdateText(Current, GetVersion()), "Check For Updates", MessageBoxIcon.Information);
 			}
 		}
 
@@ -303,6 +316,18 @@ namespace Teltevex.Client.GUI
 		}
 
 		#endregion
+
+		/// <summary>
+		/// With Auto Update on, checks for updates once the form is first shown, saying only of a newer version.
+		/// </summary>
+		protected override void OnShown(EventArgs e)
+		{
+			base.OnShown(e);
+			if (AppSettings.AutoUpdate)
+			{
+				CheckForUpdates(true);
+			}
+		}
 
 		protected override void OnResize(EventArgs e)
 		{

@@ -20,6 +20,7 @@ namespace Teltevex.Client.TouchGUI
 		private ContextMenu MyMenu;
 		private int MyColumns;
 		private bool MyCloseButton;
+		private MenuItem MyPressed;
 
 		/// <summary>
 		/// NewCloseButton: add a Close button that leaves the panel without choosing.
@@ -113,13 +114,27 @@ namespace Teltevex.Client.TouchGUI
 		}
 
 		/// <summary>
-		/// Closes the panel, then performs the item's click.
+		/// Shows the panel modally, then performs the pressed item's click once its dialog is over
+		/// (under Mono, a form closed from inside the modal loop leaves the program's run going).
+		/// </summary>
+		public new DialogResult ShowDialog(IWin32Window Owner)
+		{
+			MyPressed = null;
+			DialogResult Result = base.ShowDialog(Owner);
+			if (MyPressed != null)
+			{
+				MyPressed.PerformClick();
+			}
+			return Result;
+		}
+
+		/// <summary>
+		/// Closes the panel; ShowDialog then performs the item's click.
 		/// </summary>
 		internal void Press(MenuItem Item)
 		{
+			MyPressed = Item;
 			DialogResult = DialogResult.OK;
-			Hide();
-			Item.PerformClick();
 		}
 
 		private void Press_Click(object Sender, EventArgs e)

@@ -70,7 +70,8 @@ namespace Teltevex.Client.GUI.Controls
 
 		private void Child_Resize(object sender, EventArgs e)
 		{
-			Arrange();
+			// Placed once the size change is over: under Mono, a move made inside it is undone.
+			if (IsHandleCreated) BeginInvoke(new MethodInvoker(Arrange)); else Arrange();
 		}
 
 		protected override void OnResize(EventArgs e)
