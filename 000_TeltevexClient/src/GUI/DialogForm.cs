@@ -6,7 +6,7 @@ namespace Teltevex.Client.GUI
 	/// <summary>
 	/// A fixed, topmost dialog with the program's icon, centred on its owner.
 	/// </summary>
-	internal class DialogForm : Form
+	public class DialogForm : Form
 	{
 		internal DialogForm(string Title, Icon NewIcon)
 		{

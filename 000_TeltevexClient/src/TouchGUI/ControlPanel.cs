@@ -12,7 +12,7 @@ namespace Teltevex.Client.TouchGUI
 	/// separators skipped, submenus flattened in), in columns. A press closes the panel and performs
 	/// the item's click.
 	/// </summary>
-	public class ControlPanel : Form
+	public class ControlPanel : DialogForm
 	{
 		private const int ButtonWidth = 180;
 		private const int ButtonHeight = 90;
@@ -26,12 +26,11 @@ namespace Teltevex.Client.TouchGUI
 		/// NewCloseButton: add a Close button that leaves the panel without choosing.
 		/// </summary>
 		public ControlPanel(ContextMenu NewMenu, Icon NewIcon, int NewColumns, bool NewCloseButton)
+			: base("Control Panel", NewIcon)
 		{
 			MyMenu = NewMenu;
 			MyColumns = Math.Max(1, NewColumns);
 			MyCloseButton = NewCloseButton;
-			Icon = NewIcon;
-			Text = "Control Panel";
 			foreach (MenuItem Item in NewMenu.MenuItems)
 			{
 				if (Item is MenuItemTitle)
@@ -40,12 +39,6 @@ namespace Teltevex.Client.TouchGUI
 					break;
 				}
 			}
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			StartPosition = FormStartPosition.CenterParent;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			TopMost = true;
 			Font = new Font(FontFamily.GenericSansSerif, 14);
 		}
 
