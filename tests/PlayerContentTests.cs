@@ -231,6 +231,7 @@ namespace Teltevex.Tests
 			Playlist P = LoadPlaylist(" showinfobar=\"" + Info + "\" showtickerbar=\"" + Ticker + "\"", SignXml("A") + SignXml("I", " infobar=\"true\"") + SignXml("B") + SignXml("T", " tickerbar=\"true\""));
 			Assert.Equal(Main, Play(P.NextSign, 4));
 			Assert.Equal(InfoBar, Play(P.NextInfoSign, 1));
+			Assert.Equal(Ticker.StartsWith("Popup") ? "-" : "T", Play(P.NextTickerSign, 1));
 		}
 
 		[Theory]
@@ -247,7 +248,8 @@ namespace Teltevex.Tests
 		}
 
 		/// <summary>
-		/// Playlist=name wins over the saved name and never overwrites it.
+		/// Playlist=name wins over the saved name and never overwrites it; a later switch is kept
+		/// on reload.
 		/// </summary>
 		[Theory]
 		[InlineData(null, "A")]
@@ -261,6 +263,11 @@ namespace Teltevex.Tests
 			Playlists.Load(null);
 			Assert.Equal(Expected, Playlists.CurrentPlaylist.Name);
 			Assert.Equal("A", Reports.GetVariable("PlaylistName"));
+			string Other = Expected == "A" ? "B" : "A";
+			Playlists.ChangeName(Other);
+			Playlists.Clear();
+			Playlists.Load(null);
+			Assert.Equal(Other, Playlists.CurrentPlaylist.Name);
 		}
 
 		/// <summary>
@@ -305,7 +312,13 @@ namespace Teltevex.Tests
 			WritePlaylist("A", SignXml("a1"));
 			Playlists.Load(null);
 			Assert.Equal("a1", Playlists.CurrentPlaylist.GetCurrentName());
-			WritePlaylist("A", SignXml("a2"));
+			// The reload waits while playback holds the playlists, as LoadNextSign does.
+			lock (typeof(Playlists))
+			{
+				WritePlaylist("A", SignXml("a2"));
+				Thread.Sleep(1000);
+				Assert.NotNull(Playlists.CurrentPlaylist);
+			}
 			Assert.True(WaitFor(() => Playlists.CurrentPlaylist != null && Playlists.CurrentPlaylist.GetCurrentName() == "a2"));
 		}
 
@@ -556,10 +569,16 @@ namespace Teltevex.Tests
 			Playlist P = LoadPlaylist("", SignXml(Missing));
 			Assert.Null(P.NextSign().GetImage());
 			SignageClient.AddError("Minor " + Missing, "details", false);
+			// A content folder whose Playlists is a file fails to reload.
+			Write(Missing + "/Playlists", "");
+			AppSettings.ContentFolder = Path.Combine(Temp, Missing);
+			ResetFolders();
+			typeof(SignageClient).GetMethod("TSChanged", Hidden).Invoke(null, null);
 			Errors.LogImportantErrors();
 			string Log = File.ReadAllText(Path.Combine(AppSettings.DataFolder, "Errors.log"));
 			Assert.Contains("Unable to load image " + Missing + ".png\tFile not found.", Log);
 			Assert.DoesNotContain("Minor " + Missing, Log);
+			Assert.Matches("New Content\t.*" + Missing, Log);
 		}
 
 		#endregion

@@ -478,7 +478,7 @@ namespace Teltevex.Signage
 			Built.Append("<playlist name=\""+Tools.XmlEncode(MyName)+"\"");
 			// Omitted when "Default", which is also what Load keeps when the attribute is absent.
 			if (MyScreen!="Default")
-				Built.Append(" screen=\""+Screen+"\"");
+				Built.Append(" screen=\""+Tools.XmlEncode(Screen)+"\"");
 
 			if (ShowInfoBar!=InfoBarPostions.None)
 			{

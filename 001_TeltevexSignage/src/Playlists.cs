@@ -62,16 +62,17 @@ namespace Teltevex.Signage
         }
 
         /// <summary>
-        /// The enumerator is taken before the lock. Reports and PlaylistForce are touched only when
-        /// no playlist carries NewName. In that case the previous current playlist is kept.
+        /// The enumerator is taken inside the lock. The chosen playlist's name is saved to Reports
+        /// and PlaylistForce is cleared, so a reload keeps it. When no playlist carries NewName,
+        /// the previous current playlist is kept.
         /// </summary>
         public static void ChangeName(string NewName)
         {
-            System.Collections.IDictionaryEnumerator MyEnumerator = MyPlaylists.GetEnumerator();
             Playlist MyPlaylist = null;
 
             lock (typeof(Playlists))
             {
+                System.Collections.IDictionaryEnumerator MyEnumerator = MyPlaylists.GetEnumerator();
                 Playlist OldPlaylist = MyCurrentPlaylist;
 
                 MyCurrentPlaylist = null;
@@ -96,6 +97,11 @@ namespace Teltevex.Signage
                     {
                         Teltevex.Client.User.Reports.SetVariable("PlaylistName", null, Names);
                     }
+                    PlaylistForce = null;
+                }
+                else
+                {
+                    Teltevex.Client.User.Reports.SetVariable("PlaylistName", MyCurrentPlaylist.Name, Names);
                     PlaylistForce = null;
                 }
             }
@@ -145,8 +151,11 @@ namespace Teltevex.Signage
 
         public static void Clear()
         {
-            MyCurrentPlaylist = null;
-            MyPlaylists.Clear();
+            lock (typeof(Playlists))
+            {
+                MyCurrentPlaylist = null;
+                MyPlaylists.Clear();
+            }
         }
 
         /// <summary>
@@ -250,13 +259,13 @@ namespace Teltevex.Signage
         private static void FSW_Renamed(object sender, RenamedEventArgs e)
         {
             // File Event caught so they change? Reload.
-            Clear();
             string CurrentSign = null;
             if (Playlists.CurrentPlaylist != null)
             {
                 CurrentSign = Playlists.CurrentPlaylist.GetCurrentName();
                 Console.WriteLine("Current Sign Before Loading=" + CurrentSign);
             }
+            Clear();
             Load(CurrentSign);
 
         }

@@ -126,11 +126,14 @@ namespace Teltevex.Signage
         private static void TSChanged()
         {
             // A change that arrives while a reload is running is dropped, not queued.
-            if (Changing)
+            lock (typeof(SignageClient))
             {
-                return;
+                if (Changing)
+                {
+                    return;
+                }
+                Changing = true;
             }
-            Changing = true;
             try
             {
                 Console.WriteLine("New Content");
@@ -155,8 +158,9 @@ namespace Teltevex.Signage
                 // Starts a forced update on another thread and does not wait for it.
                 Refresh();
             }
-            catch
+            catch (Exception exp)
             {
+                Errors.AddError("New Content", exp.Message, true);
             }
             // This runs even after an exception in the try, so a failed reload does not block
             // later changes.
@@ -329,8 +333,16 @@ namespace Teltevex.Signage
                     // Without forcing, the download runs at most once per calendar day.
                     if ((State is bool && (bool) State) || (DateTime.Now.Date > LastUpdate.Date))
                     {
-                        // If we are going to get new information, then we are updating now.
-                        Updating = true;
+                        // If we are going to get new information, then we are updating now. The
+                        // check and set are one step, so a second tick or Refresh skips.
+                        lock (typeof(SignageClient))
+                        {
+                            if (Updating)
+                            {
+                                return;
+                            }
+                            Updating = true;
+                        }
                         if (OnUpdating != null)
                         {
                             OnUpdating(true);
