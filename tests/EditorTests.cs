@@ -104,7 +104,10 @@ namespace Teltevex.Tests
 			Pick(T, N);
 			Click(T, "Rename");
 			Application.DoEvents();
-			T.Controls.OfType<TextBox>().Single(B => B.Visible).Text = NewText;
+			TextBox Box = T.Controls.OfType<TextBox>().Single(B => B.Visible);
+			// The Delete key typed while editing belongs to the edit box, not to the tree's Delete.
+			typeof(Control).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Box, new object[] { new Message(), Keys.Delete });
+			Box.Text = NewText;
 			N.EndEdit(false);
 		}
 
@@ -168,12 +171,18 @@ namespace Teltevex.Tests
 		[Fact]
 		public void RenamePlaylistThenSaveDeletesTheStaleFile()
 		{
+			// Files that do not load, wholly or in part, are kept as they are.
+			string[] Bad = { "<playlist name=\"Cut\">", "<playlist name=\"Half\"><sign name=\"A\" /><sign name=\"B\" starttime=\"8am\" /></playlist>" };
+			for (int i = 0; i < Bad.Length; i++) File.WriteAllText(PlaylistFile("Bad" + i), Bad[i]);
+			Form.Dispose();
+			Start();
 			Rename(Playlists, Lobby, "Hall");
 			Assert.Equal("Hall", Playlists.Nodes[0].Text);
 			Assert.EndsWith("*", Form.Text);
 			Save();
 			Assert.True(File.Exists(PlaylistFile("Hall")));
 			Assert.False(File.Exists(PlaylistFile("Lobby")));
+			for (int i = 0; i < Bad.Length; i++) Assert.Equal(Bad[i], File.ReadAllText(PlaylistFile("Bad" + i)));
 			Assert.True(Playlists.Saved);
 			Assert.DoesNotContain("*", Form.Text);
 		}
@@ -264,6 +273,7 @@ namespace Teltevex.Tests
 			Pick(Playlists, Lobby);
 			Set(Form.PropertyGrid, "ShowTickerBar", "PopupBottom");
 			Set(Form.PropertyGrid, "TickerBarColor", "Red");
+			Set(Form.PropertyGrid, "Screen", "Hall & \"Foyer\" <2>");
 			Save();
 
 			XmlDocument D = new XmlDocument();
@@ -271,6 +281,7 @@ namespace Teltevex.Tests
 			XmlElement Root = D.DocumentElement;
 			Assert.Equal("playlist", Root.Name);
 			Assert.Equal("Lobby", Root.GetAttribute("name"));
+			Assert.Equal("Hall & \"Foyer\" <2>", Root.GetAttribute("screen"));
 			Assert.Equal("popupbottom", Root.GetAttribute("showtickerbar").ToLower());
 			Assert.Equal(Color.Red.ToArgb(), Art.ToColor(Root.GetAttribute("tickerbarcolor"), Color.Black).ToArgb());
 			Assert.True(Convert.ToBoolean(Root.GetAttribute("infoclocktwentyfourhour")));
@@ -329,6 +340,16 @@ namespace Teltevex.Tests
 			Pick(Media, MediaNode(Img));
 			Click(Media, "Copy");
 			Assert.Equal(new[] { MediaFile(Img) }, Clipboard.GetFileDropList().Cast<string>());
+			// Pasted back onto itself and overwritten: nothing to copy, the file stays whole.
+			long Length = new FileInfo(MediaFile(Img)).Length;
+			Timer Yes = new Timer();
+			Yes.Interval = 200;
+			Yes.Tick += delegate { foreach (Form F in Application.OpenForms.Cast<Form>().Where(F => F.Text == "Teltevex Signage").ToList()) F.DialogResult = DialogResult.Yes; };
+			Yes.Start();
+			Click(Media, "Paste");
+			Yes.Dispose();
+			Assert.Equal(Length, new FileInfo(MediaFile(Img)).Length);
+			Assert.Equal(3, Media.Nodes.Count);
 		}
 
 		[Fact]
@@ -376,6 +397,11 @@ namespace Teltevex.Tests
 		public void ViewImageWithZoom()
 		{
 			using (Bitmap B = new Bitmap(400, 300)) B.Save(MediaFile(Img), ImageFormat.Png);
+			int Shown = 0, Resized = 0;
+			Media.VisibleChanged += delegate { Shown++; };
+			Form.Tabs.SelectedIndex = 1;
+			Application.DoEvents();
+			Assert.NotEqual(0, Shown);
 			Pick(Media, MediaNode(Img));
 			ImageViewer Viewer = Find<ImageViewer>(Form.ImageViewerHolder);
 			ScrollControl Scroll = Find<ScrollControl>(Form.ImageViewerHolder);
@@ -398,6 +424,10 @@ namespace Teltevex.Tests
 			Zoom(Tico.ZoomOut, 6);
 			Assert.Equal(new Size(320, 240), Viewer.Size);
 			Assert.Equal(new Point((Scroll.Width - 320) / 2, (Scroll.Height - 240) / 2), Viewer.Location);
+			Form.ImageViewerHolder.Resize += delegate { Resized++; };
+			Form.Width += 40;
+			Application.DoEvents();
+			Assert.NotEqual(0, Resized);
 			Form.ImageViewerHolder.Load(null);
 			Assert.Equal(Size.Empty, Viewer.Size);
 		}

@@ -108,6 +108,7 @@ namespace Teltevex.SignageEditor
 
 		protected override void OnResize(EventArgs e)
 		{
+			base.OnResize(e);
 			MyScroll.Bounds = new System.Drawing.Rectangle(0, 0 + 41, Width, Height - 41);
 			// Zoom-out sits at the right edge, zoom-in 68 pixels to its left, and the percentage
 			// box lies between them.

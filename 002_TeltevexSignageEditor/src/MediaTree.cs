@@ -167,7 +167,7 @@ namespace Teltevex.SignageEditor {
 					this.OnAfterSelect(new TreeViewEventArgs(this.SelectedNode, TreeViewAction.ByMouse));
 				}
 			}
-			base.OnGotFocus(e);
+			base.OnVisibleChanged(e);
 		}
 		/// <summary>
 		/// Rebuilds the list from disk, with subfolders left out. Directory.GetFiles throws if the
@@ -203,10 +203,11 @@ namespace Teltevex.SignageEditor {
 		}
 		/// <summary>
 		/// The plain Delete key deletes the selection, and Ctrl+Del does the same through the menu
-		/// shortcut. The key is still passed on to the base class.
+		/// shortcut. While a name is being edited the Delete key belongs to the edit box. The key
+		/// is still passed on to the base class.
 		/// </summary>
 		protected override bool ProcessCmdKey(ref Message msg, Keys keyData) {
-			if(keyData == Keys.Delete) {
+			if(keyData == Keys.Delete && !this.LabelEdit) {
 				this.Delete();
 			}
 			return base.ProcessCmdKey(ref msg, keyData);
@@ -525,8 +526,11 @@ namespace Teltevex.SignageEditor {
 
 			if(!bCancel) {
 				// Overwrite is allowed here because the Yes answer copies over the existing file.
-				// The other paths have already chosen a free name.
-				File.Copy(Filename, Asset, true);
+				// The other paths have already chosen a free name. A file pasted onto itself is
+				// already in place, so there is nothing to copy.
+				if(Path.GetFullPath(Filename) != Path.GetFullPath(Asset)) {
+					File.Copy(Filename, Asset, true);
+				}
 				if(!bDoNothing) {
 					ITreeNode N = new ITreeNode(this.GetIconIndex(ext), Path.GetFileName(Asset), "Media", false);
 					this.Nodes.Add(N);

@@ -165,7 +165,7 @@ namespace Teltevex.SignageEditor
 
 			S.Append("<playlist name=" + "\"" + Tools.XmlEncode(Text) + "\"");
 
-			if (Screen != "Default") S.Append(" screen=\"" + Screen + "\"");
+			if (Screen != "Default") S.Append(" screen=\"" + Tools.XmlEncode(Screen) + "\"");
 			// The logo flags are written only when false, because the reader defaults them to
 			// true.
 			if (!MyShowInfoBarLogo) S.Append(" showinfobarlogo=\"false\"");

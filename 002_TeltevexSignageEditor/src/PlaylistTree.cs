@@ -9,6 +9,7 @@ using Teltevex.Client;
 using Teltevex.Client.GUI;
 using Teltevex.Client.GUI.Controls;
 using Teltevex.Client.GUI.Menus;
+using Teltevex.Client.User;
 
 namespace Teltevex.SignageEditor
 {
@@ -43,6 +44,7 @@ namespace Teltevex.SignageEditor
 		#region My Variables
 		String MyDirectory;
 		Boolean MySaved;
+		ArrayList MyUnread;
 		#endregion
 		#endregion
 		#region Constructors
@@ -139,6 +141,11 @@ namespace Teltevex.SignageEditor
 					Files.Remove(K);
 				}
 			}
+			// A file that Load could not read is kept.
+			for(int i=0;i<MyUnread.Count;i++)
+			{
+				Files.Remove(MyUnread[i]);
+			}
 			// Any .xml file left in the set belongs to no current playlist, which is how renamed
 			// and deleted playlists leave the folder. A file that cannot be deleted is left in
 			// place without an error.
@@ -179,11 +186,13 @@ namespace Teltevex.SignageEditor
 
 		/// <summary>
 		/// Creates the folder if it is missing. When no playlist loads, one new playlist is added,
-		/// which clears Saved.
+		/// which clears Saved. A file that cannot be read or parsed is reported, and Save keeps
+		/// it.
 		/// </summary>
 		public void Load(String NewDirectory)
 		{
 			MyDirectory=NewDirectory;
+			MyUnread=new ArrayList();
 			if(!System.IO.Directory.Exists(this.MyDirectory))
 			{
 				System.IO.Directory.CreateDirectory(this.MyDirectory);
@@ -213,9 +222,12 @@ namespace Teltevex.SignageEditor
 				if(Node!=null)
 				{
 					this.Nodes.Add((TreeNode)Node);
+					return;
 				}
 			}
 			catch{}
+			MyUnread.Add(Filename.ToLower());
+			Errors.AddError("Unable to load playlist",Filename,true);
 		}
 
 		/// <summary>
@@ -279,7 +291,7 @@ namespace Teltevex.SignageEditor
 					((TreeNode)N).Expand();
 				}
 			}
-			catch{}
+			catch{N=null;}
 			return(N);
 		}
 
@@ -334,8 +346,9 @@ namespace Teltevex.SignageEditor
 
 		protected override Boolean ProcessCmdKey(ref System.Windows.Forms.Message msg, Keys keyData)
 		{
-			// The key is still passed to the base class after the delete.
-			if(keyData==Keys.Delete)
+			// The key is still passed to the base class after the delete. While a name is being
+			// edited the Delete key belongs to the edit box.
+			if(keyData==Keys.Delete&&!this.LabelEdit)
 			{
 				this.Delete();
 			}
@@ -483,7 +496,7 @@ namespace Teltevex.SignageEditor
 			{
 				this.OnAfterSelect(new TreeViewEventArgs(this.SelectedNode,TreeViewAction.ByMouse));
 			}
-			this.OnGotFocus (e);
+			base.OnVisibleChanged(e);
 		}
 
 		#region Paste

@@ -58,8 +58,14 @@ namespace Teltevex.SignageEditor
 		// removed
 		private void MediaTree_DeleteMedia(string Value)
 		{
-			// Deleting a library file takes every sign that plays it out of the playlist tree.
-			if (Media == Value) Remove();
+			// Deleting a library file takes every sign that plays it out of the playlist tree, and
+			// the removed sign stops listening.
+			if (Media == Value)
+			{
+				Remove();
+				MediaTree.DeleteMedia -= new VString(MediaTree_DeleteMedia);
+				MediaTree.RenameMedia -= new VStringString(MediaTree_RenameMedia);
+			}
 		}
 
 
@@ -70,8 +76,8 @@ namespace Teltevex.SignageEditor
 			MediaTree.DeleteMedia += new VString(MediaTree_DeleteMedia);
 			MediaTree.RenameMedia += new VStringString(MediaTree_RenameMedia);
 
-			//Load the media
-			MyMedia = NewNode.Attributes["media"].Value;
+			//Load the media; ToXml leaves the attribute out when the media is empty
+			if (NewNode.Attributes["media"] != null) MyMedia = NewNode.Attributes["media"].Value;
 
 			//Load the duration
 			if (NewNode.Attributes["duration"] != null)
@@ -138,9 +144,9 @@ namespace Teltevex.SignageEditor
 		private void SetType()
 		{
 			// Catch the media type
-			int i = MyMedia.LastIndexOf('.');
-			// A name with no dot leaves the type None. The extension is everything after the last
-			// dot, lower-cased, so "Intro.Final.MP4" gives "mp4".
+			int i = (MyMedia == null) ? -1 : MyMedia.LastIndexOf('.');
+			// No name, or a name with no dot, leaves the type None. The extension is everything
+			// after the last dot, lower-cased, so "Intro.Final.MP4" gives "mp4".
 			if (i > -1)
 			{
 				string Ext = MyMedia.Substring(i + 1).ToLower();
@@ -264,15 +270,15 @@ namespace Teltevex.SignageEditor
 				{
 					// Copying into a fresh bitmap and disposing the original lets GDI+ release its
 					// lock on the media file. The copy is full size.
-					Bitmap OriginalBitmap = new Bitmap(MediaFolder.Directory + Media);
-					Bitmap NewBitmap = new Bitmap(OriginalBitmap.Width, OriginalBitmap.Height);
+					using (Bitmap OriginalBitmap = new Bitmap(MediaFolder.Directory + Media))
+					{
+						Bitmap NewBitmap = new Bitmap(OriginalBitmap.Width, OriginalBitmap.Height);
 
-					Graphics G = Graphics.FromImage(NewBitmap);
-					G.DrawImage(OriginalBitmap, 0, 0, OriginalBitmap.Width, OriginalBitmap.Height);
-					G.Dispose();
-					OriginalBitmap.Dispose();
+						using (Graphics G = Graphics.FromImage(NewBitmap))
+							G.DrawImage(OriginalBitmap, 0, 0, OriginalBitmap.Width, OriginalBitmap.Height);
 
-					return NewBitmap;
+						return NewBitmap;
+					}
 				}
 				else
 				{
