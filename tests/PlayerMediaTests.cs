@@ -304,9 +304,11 @@ namespace Teltevex.Tests
 		[Fact]
 		public void TextEffectSignShowsItsLinesAndEnds()
 		{
-			Sign S = NewSign(Media("fx.xml", "<custommedia><type>TextEffect</type><text>Hello</text><effect>Fade~Effect</effect><forecolor>Yellow</forecolor><backcolor>Navy</backcolor><position>Top~Position</position></custommedia>"), "duration=\"1\"");
+			Sign S = NewSign(Media("fx.xml", "<custommedia><type>TextEffect</type><text>Hello&#13;World</text><effect>Fade~Effect</effect><forecolor>Yellow</forecolor><backcolor>Navy</backcolor><position>Top~Position</position></custommedia>"), "duration=\"1\"");
 			Effect E = new Effect();
-			bool Shown = false;
+			bool Shown = false, OffUi = false;
+			// Its ticks change the line and font that its paints use, and raise Ended: on the UI thread.
+			E.Ended += delegate { OffUi |= E.InvokeRequired; };
 			// The effect starts once shown; a duration under 2 s is raised to 2.
 			Assert.InRange(Play(E, H => E.Ended += H, delegate { E.AddTextEffect((CustomMedia)S.GetMedia(), S.Duration); E.SetVisible(true); E.StartEffect(); }, delegate
 			{
@@ -314,6 +316,7 @@ namespace Teltevex.Tests
 				Shown |= Same(B.GetPixel(1, 1), Color.Navy) && Count(B, new Rectangle(0, 0, 400, 100), C => Same(C, Color.Yellow)) > 0;
 			}), 1.8, 5);
 			Assert.True(Shown);
+			Assert.False(OffUi);
 		}
 
 		[Fact]

@@ -36,8 +36,31 @@ namespace Teltevex.Signage.Signs
 
         private string[] EffectText;
         private Font EffectFont = new Font("Arial", 200);
-        private Brush EffectBrush = Brushes.White;
-        private Brush Shadow = new SolidBrush(Color.FromArgb(50, Color.Black));
+        private Brush MyEffectBrush = Brushes.White;
+        private Brush MyShadow = new SolidBrush(Color.FromArgb(50, Color.Black));
+
+        // Assigning a new brush disposes the old one unless it is a stock brush, because a paint
+        // replaces them every 50 ms and, in fade across, once per letter.
+        private Brush EffectBrush
+        {
+            get { return MyEffectBrush; }
+            set
+            {
+                if (MyEffectBrush != Brushes.White && MyEffectBrush != Brushes.Transparent) { MyEffectBrush.Dispose(); }
+                MyEffectBrush = value;
+            }
+        }
+
+        private Brush Shadow
+        {
+            get { return MyShadow; }
+            set
+            {
+                if (MyShadow != Brushes.Transparent) { MyShadow.Dispose(); }
+                MyShadow = value;
+            }
+        }
+
         private Color ForeColor = Color.White;
         private TextEffects MyEffect = TextEffects.None;
 
@@ -129,6 +152,7 @@ namespace Teltevex.Signage.Signs
                     MyEffect == TextEffects.MarqueeWave)
                 {
                     // A marquee scrolls past the edges anyway, so its text is not shrunk to fit.
+                    EffectFont.Dispose();
                     EffectFont = new Font(FontName, NewSize);
                     ShadowOffset = NewSize / 30;
                 }
@@ -139,6 +163,7 @@ namespace Teltevex.Signage.Signs
                     Size OldSize;
                     do
                     {
+                        EffectFont.Dispose();
                         EffectFont = new Font(FontName, NewSize);
                         if (TextPos < EffectText.Length)
                         {
@@ -220,6 +245,13 @@ namespace Teltevex.Signage.Signs
 
         private void OnTick(object State)
         {
+            // The timer calls back on a thread-pool thread, but the tick changes the line, font and
+            // timing that OnPaint reads, so it runs on the control's thread, one tick at a time.
+            if (InvokeRequired)
+            {
+                Invoke(new TimerCallback(OnTick), new object[] { State });
+                return;
+            }
             EffectTime += 50;
 
             // we will wait 1 second before then start shifting the letters.
@@ -250,290 +282,298 @@ namespace Teltevex.Signage.Signs
             // A paint that starts while another is still running returns without drawing.
             if (Busy) { return; }
             Busy = true;
-            // paint the background image.
-            Bitmap NewImage = CurrentImage;
-            if (NewImage != null)
+            try
             {
-                try
+                // paint the background image.
+                Bitmap NewImage = CurrentImage;
+                if (NewImage != null)
                 {
-                    float NewImageRatio = (float)NewImage.Width / (float)NewImage.Height;
-                    float NewFormRatio = (float)ClientSize.Width / (float)ClientSize.Height;
-                    float NewMultiplier = 1.0f;
-                    // The image is scaled to cover the whole client area and centred, and the
-                    // overflow is cropped. Example: 1600 by 900 on a 1000 by 1000 area is scaled
-                    // by 1000 / 900 to about 1778 by 1000 and drawn at x ≈ -389.
-                    if (NewImageRatio > NewFormRatio)
+                    try
                     {
-                        NewMultiplier = (float)ClientSize.Height / NewImage.Height;
+                        float NewImageRatio = (float)NewImage.Width / (float)NewImage.Height;
+                        float NewFormRatio = (float)ClientSize.Width / (float)ClientSize.Height;
+                        float NewMultiplier = 1.0f;
+                        // The image is scaled to cover the whole client area and centred, and the
+                        // overflow is cropped. Example: 1600 by 900 on a 1000 by 1000 area is scaled
+                        // by 1000 / 900 to about 1778 by 1000 and drawn at x ≈ -389.
+                        if (NewImageRatio > NewFormRatio)
+                        {
+                            NewMultiplier = (float)ClientSize.Height / NewImage.Height;
+                        }
+                        else
+                        {
+                            NewMultiplier = (float)ClientSize.Width / NewImage.Width;
+                        }
+
+                        float NewDrawWidth = NewImage.Width * NewMultiplier;
+                        float NewDrawHeight = NewImage.Height * NewMultiplier;
+
+                        e.Graphics.DrawImage(NewImage,
+                            (float)(ClientSize.Width - NewDrawWidth) / 2,
+                            (float)(ClientSize.Height - NewDrawHeight) / 2,
+                            NewDrawWidth,
+                            NewDrawHeight);
                     }
-                    else
+                    catch { }
+                }
+                else
+                {
+                    e.Graphics.Clear(BackColor);
+                }
+
+
+                // draw current text.
+                string EText = null;
+                if (EffectText != null && TextPos >= 0 && TextPos < EffectText.Length)
+                {
+                    EText = EffectText[TextPos];
+                    e.Graphics.TextRenderingHint = TextRenderingHint.AntiAlias;
+                    Size StringSize = e.Graphics.MeasureString(EText, EffectFont, 10000, Art.SFormat).ToSize();
+
+                    int x = (Width - StringSize.Width) / 2;
+                    int y = (Height - StringSize.Height) / 2;
+
+                    switch (TextPosition)
                     {
-                        NewMultiplier = (float)ClientSize.Width / NewImage.Width;
+                        case "top":
+                            // Top and bottom centre the text on one fifth and four fifths of the
+                            // height. Any other position keeps it centred.
+                            y = (Height / 5) - (StringSize.Height / 2);
+                            break;
+                        case "bottom":
+                            y = (4 * Height / 5) - (StringSize.Height / 2);
+                            break;
                     }
 
-                    float NewDrawWidth = NewImage.Width * NewMultiplier;
-                    float NewDrawHeight = NewImage.Height * NewMultiplier;
-
-                    e.Graphics.DrawImage(NewImage,
-                        (float)(ClientSize.Width - NewDrawWidth) / 2,
-                        (float)(ClientSize.Height - NewDrawHeight) / 2,
-                        NewDrawWidth,
-                        NewDrawHeight);
-                }
-                catch { }
-            }
-            else
-            {
-                e.Graphics.Clear(BackColor);
-            }
-
-
-            // draw current text.
-            string EText = null;
-            if (EffectText != null && TextPos >= 0 && TextPos < EffectText.Length)
-            {
-                EText = EffectText[TextPos];
-                e.Graphics.TextRenderingHint = TextRenderingHint.AntiAlias;
-                Size StringSize = e.Graphics.MeasureString(EText, EffectFont, 10000, Art.SFormat).ToSize();
-
-                int x = (Width - StringSize.Width) / 2;
-                int y = (Height - StringSize.Height) / 2;
-
-                switch (TextPosition)
-                {
-                    case "top":
-                        // Top and bottom centre the text on one fifth and four fifths of the
-                        // height. Any other position keeps it centred.
-                        y = (Height / 5) - (StringSize.Height / 2);
-                        break;
-                    case "bottom":
-                        y = (4 * Height / 5) - (StringSize.Height / 2);
-                        break;
-                }
-
-                switch (MyEffect)
-                {
-                    case TextEffects.Marquee:
-                    case TextEffects.MarqueeWave:
-                        // The line enters at the right edge at 0 and has fully left past the left
-                        // edge at 1. Example: with Width 1000 and text 500 wide, halfway gives x =
-                        // 1000 - 0.5 * 1500 = 250.
-                        x = (int)Math.Round((double)(Width - EffectPercent * (StringSize.Width + Width)));
-                        break;
-                    case TextEffects.MarqueePause:
-                        // The first half eases the text in to the centre, and the second half
-                        // eases it out. At 0.5, Bend gives 0.5, so x = Width - HalfTime = (Width -
-                        // text width) / 2. At the end, Bend again gives 0.5, and x = -text width.
-                        float HalfTime = (StringSize.Width + Width) / 2f;
-                        if (EffectPercent < 0.5)
-                        {
-                            x = (int)Math.Round((double)(Width - (Bend(EffectPercent, false) * 2f * HalfTime)));
-                        }
-                        else
-                        {
-                            x = (int)Math.Round((double)((Width - StringSize.Width) / 2 - (Bend(EffectPercent - 0.5f, true) * 2f * HalfTime)));
-                        }
-                        break;
-                    case TextEffects.Shake:
-                        Random r = new Random();
-                        // Each paint jitters the text by a random offset of up to about a
-                        // twenty-fourth of its height either way.
-                        x += r.Next(StringSize.Height / 12) - (StringSize.Height / 24);
-                        y += r.Next(StringSize.Height / 12) - (StringSize.Height / 24);
-                        break;
-                    case TextEffects.Fade:
-                        // Alpha rises from 0 to 255 over the first quarter, holds, and falls back
-                        // over the last quarter. The shadow follows on a 0 to 50 scale.
-                        if (EffectPercent < 0.25)
-                        {
-                            EffectBrush = new SolidBrush(Color.FromArgb((int)(255f * (EffectPercent * 4f)), ForeColor));
-                            Shadow = new SolidBrush(Color.FromArgb((int)(50f * (EffectPercent * 4f)), Color.Black));
-                        }
-                        else if (EffectPercent < 0.75)
-                        {
-                            EffectBrush = new SolidBrush(ForeColor);
-                            Shadow = new SolidBrush(Color.FromArgb(50, Color.Black));
-                        }
-                        else
-                        {
-                            EffectBrush = new SolidBrush(Color.FromArgb(255 - (int)(255.0 * ((EffectPercent - 0.75) * 4.0)), ForeColor));
-                            Shadow = new SolidBrush(Color.FromArgb(50 - (int)(50.0 * ((EffectPercent - 0.75) * 4.0)), Color.Black));
-                        }
-                        break;
-                    case TextEffects.MarqueeBlink:
-                        x = (int)Math.Round((double)(Width - EffectPercent * (StringSize.Width + Width)));
-                        // Each line is cut into 30 slices and every third one is hidden, giving
-                        // ten blinks per line. Slow blink uses 12 slices, giving four.
-                        if ((int)(EffectPercent * 30) % 3 == 0)
-                        {
-                            EffectBrush = Brushes.Transparent;
-                            Shadow = Brushes.Transparent;
-                        }
-                        else
-                        {
-                            EffectBrush = new SolidBrush(ForeColor);
-                            Shadow = new SolidBrush(Color.FromArgb(50, Color.Black));
-                        }
-                        break;
-                    case TextEffects.MarqueeSlowBlink:
-                        x = (int)Math.Round((double)(Width - EffectPercent * (StringSize.Width + Width)));
-                        if ((int)(EffectPercent * 12) % 3 == 0)
-                        {
-                            EffectBrush = Brushes.Transparent;
-                            Shadow = Brushes.Transparent;
-                        }
-                        else
-                        {
-                            EffectBrush = new SolidBrush(ForeColor);
-                            Shadow = new SolidBrush(Color.FromArgb(50, Color.Black));
-                        }
-                        break;
-                    case TextEffects.Blink:
-                        if ((int)(EffectPercent * 30) % 3 == 0)
-                        {
-                            EffectBrush = Brushes.Transparent;
-                            Shadow = Brushes.Transparent;
-                        }
-                        else
-                        {
-                            EffectBrush = new SolidBrush(ForeColor);
-                            Shadow = new SolidBrush(Color.FromArgb(50, Color.Black));
-                        }
-                        break;
-                    case TextEffects.SlowBlink:
-                        if ((int)(EffectPercent * 12) % 3 == 0)
-                        {
-                            EffectBrush = Brushes.Transparent;
-                            Shadow = Brushes.Transparent;
-                        }
-                        else
-                        {
-                            EffectBrush = new SolidBrush(ForeColor);
-                            Shadow = new SolidBrush(Color.FromArgb(50, Color.Black));
-                        }
-                        break;
-                }
-
-                int LetterI = 0;
-                float EfPerTemp = 0.0f;
-                switch (MyEffect)
-                {
-                    case TextEffects.FadeAcross:
-                        LetterI = x;
-                        // Integer division: a 10-letter line gives AC 25 and BD 5. In the first
-                        // half, letter i starts to appear once EfPerTemp passes i, so the fade
-                        // sweeps left to right. The second half fades the letters out in the same
-                        // order. Clamping keeps alpha within 0 to 255 and the shadow within 0 to
-                        // 50.
-                        float AC = 255 / EText.Length;
-                        float BD = 50 / EText.Length;
-                        int ACNT = 255;
-                        int BDNT = 255;
-                        int NumFade = EText.Length * 2;
-                        EfPerTemp = 0;
-                        for (int i = 0; i < EText.Length; i++)
-                        {
+                    switch (MyEffect)
+                    {
+                        case TextEffects.Marquee:
+                        case TextEffects.MarqueeWave:
+                            // The line enters at the right edge at 0 and has fully left past the left
+                            // edge at 1. Example: with Width 1000 and text 500 wide, halfway gives x =
+                            // 1000 - 0.5 * 1500 = 250.
+                            x = (int)Math.Round((double)(Width - EffectPercent * (StringSize.Width + Width)));
+                            break;
+                        case TextEffects.MarqueePause:
+                            // The first half eases the text in to the centre, and the second half
+                            // eases it out. At 0.5, Bend gives 0.5, so x = Width - HalfTime = (Width -
+                            // text width) / 2. At the end, Bend again gives 0.5, and x = -text width.
+                            float HalfTime = (StringSize.Width + Width) / 2f;
                             if (EffectPercent < 0.5)
                             {
-                                EfPerTemp = (EffectPercent) * NumFade * 2f;
-                                ACNT = (int)Math.Round(AC * (EfPerTemp - i));
-                                BDNT = (int)Math.Round(BD * (EfPerTemp - i));
+                                x = (int)Math.Round((double)(Width - (Bend(EffectPercent, false) * 2f * HalfTime)));
                             }
                             else
                             {
-                                EfPerTemp = ((EffectPercent - 0.5f) * NumFade * 2f);
-                                ACNT = 255 - (int)Math.Round(AC * (EfPerTemp - i));
-                                BDNT = 50 - (int)Math.Round(BD * (EfPerTemp - i));
+                                x = (int)Math.Round((double)((Width - StringSize.Width) / 2 - (Bend(EffectPercent - 0.5f, true) * 2f * HalfTime)));
                             }
-                            if (ACNT > 255)
+                            break;
+                        case TextEffects.Shake:
+                            Random r = new Random();
+                            // Each paint jitters the text by a random offset of up to about a
+                            // twenty-fourth of its height either way.
+                            x += r.Next(StringSize.Height / 12) - (StringSize.Height / 24);
+                            y += r.Next(StringSize.Height / 12) - (StringSize.Height / 24);
+                            break;
+                        case TextEffects.Fade:
+                            // Alpha rises from 0 to 255 over the first quarter, holds, and falls back
+                            // over the last quarter. The shadow follows on a 0 to 50 scale.
+                            if (EffectPercent < 0.25)
                             {
-                                ACNT = 255;
+                                EffectBrush = new SolidBrush(Color.FromArgb((int)(255f * (EffectPercent * 4f)), ForeColor));
+                                Shadow = new SolidBrush(Color.FromArgb((int)(50f * (EffectPercent * 4f)), Color.Black));
                             }
-                            else if (ACNT < 0)
+                            else if (EffectPercent < 0.75)
                             {
-                                ACNT = 0;
+                                EffectBrush = new SolidBrush(ForeColor);
+                                Shadow = new SolidBrush(Color.FromArgb(50, Color.Black));
                             }
-                            if (BDNT > 50)
+                            else
                             {
-                                BDNT = 50;
+                                EffectBrush = new SolidBrush(Color.FromArgb(255 - (int)(255.0 * ((EffectPercent - 0.75) * 4.0)), ForeColor));
+                                Shadow = new SolidBrush(Color.FromArgb(50 - (int)(50.0 * ((EffectPercent - 0.75) * 4.0)), Color.Black));
                             }
-                            else if (BDNT < 0)
+                            break;
+                        case TextEffects.MarqueeBlink:
+                            x = (int)Math.Round((double)(Width - EffectPercent * (StringSize.Width + Width)));
+                            // Each line is cut into 30 slices and every third one is hidden, giving
+                            // ten blinks per line. Slow blink uses 12 slices, giving four.
+                            if ((int)(EffectPercent * 30) % 3 == 0)
                             {
-                                BDNT = 0;
+                                EffectBrush = Brushes.Transparent;
+                                Shadow = Brushes.Transparent;
                             }
+                            else
+                            {
+                                EffectBrush = new SolidBrush(ForeColor);
+                                Shadow = new SolidBrush(Color.FromArgb(50, Color.Black));
+                            }
+                            break;
+                        case TextEffects.MarqueeSlowBlink:
+                            x = (int)Math.Round((double)(Width - EffectPercent * (StringSize.Width + Width)));
+                            if ((int)(EffectPercent * 12) % 3 == 0)
+                            {
+                                EffectBrush = Brushes.Transparent;
+                                Shadow = Brushes.Transparent;
+                            }
+                            else
+                            {
+                                EffectBrush = new SolidBrush(ForeColor);
+                                Shadow = new SolidBrush(Color.FromArgb(50, Color.Black));
+                            }
+                            break;
+                        case TextEffects.Blink:
+                            if ((int)(EffectPercent * 30) % 3 == 0)
+                            {
+                                EffectBrush = Brushes.Transparent;
+                                Shadow = Brushes.Transparent;
+                            }
+                            else
+                            {
+                                EffectBrush = new SolidBrush(ForeColor);
+                                Shadow = new SolidBrush(Color.FromArgb(50, Color.Black));
+                            }
+                            break;
+                        case TextEffects.SlowBlink:
+                            if ((int)(EffectPercent * 12) % 3 == 0)
+                            {
+                                EffectBrush = Brushes.Transparent;
+                                Shadow = Brushes.Transparent;
+                            }
+                            else
+                            {
+                                EffectBrush = new SolidBrush(ForeColor);
+                                Shadow = new SolidBrush(Color.FromArgb(50, Color.Black));
+                            }
+                            break;
+                    }
 
-                            EffectBrush = new SolidBrush(Color.FromArgb(ACNT, ForeColor));
-                            Shadow = new SolidBrush(Color.FromArgb(BDNT, Color.Black));
+                    int LetterI = 0;
+                    float EfPerTemp = 0.0f;
+                    switch (MyEffect)
+                    {
+                        case TextEffects.FadeAcross:
+                            LetterI = x;
+                            // Integer division: a 10-letter line gives AC 25 and BD 5. In the first
+                            // half, letter i starts to appear once EfPerTemp passes i, so the fade
+                            // sweeps left to right. The second half fades the letters out in the same
+                            // order. Clamping keeps alpha within 0 to 255 and the shadow within 0 to
+                            // 50.
+                            float AC = 255 / EText.Length;
+                            float BD = 50 / EText.Length;
+                            int ACNT = 255;
+                            int BDNT = 255;
+                            int NumFade = EText.Length * 2;
+                            EfPerTemp = 0;
+                            for (int i = 0; i < EText.Length; i++)
+                            {
+                                if (EffectPercent < 0.5)
+                                {
+                                    EfPerTemp = (EffectPercent) * NumFade * 2f;
+                                    ACNT = (int)Math.Round(AC * (EfPerTemp - i));
+                                    BDNT = (int)Math.Round(BD * (EfPerTemp - i));
+                                }
+                                else
+                                {
+                                    EfPerTemp = ((EffectPercent - 0.5f) * NumFade * 2f);
+                                    ACNT = 255 - (int)Math.Round(AC * (EfPerTemp - i));
+                                    BDNT = 50 - (int)Math.Round(BD * (EfPerTemp - i));
+                                }
+                                if (ACNT > 255)
+                                {
+                                    ACNT = 255;
+                                }
+                                else if (ACNT < 0)
+                                {
+                                    ACNT = 0;
+                                }
+                                if (BDNT > 50)
+                                {
+                                    BDNT = 50;
+                                }
+                                else if (BDNT < 0)
+                                {
+                                    BDNT = 0;
+                                }
 
-                            string Temp = EText[i].ToString();
-                            Size TempSize = e.Graphics.MeasureString(Temp, EffectFont, 1000, Art.SFormat).ToSize();
-                            e.Graphics.DrawString(Temp, EffectFont, Shadow, (float)(LetterI + ShadowOffset),
+                                EffectBrush = new SolidBrush(Color.FromArgb(ACNT, ForeColor));
+                                Shadow = new SolidBrush(Color.FromArgb(BDNT, Color.Black));
+
+                                string Temp = EText[i].ToString();
+                                Size TempSize = e.Graphics.MeasureString(Temp, EffectFont, 1000, Art.SFormat).ToSize();
+                                e.Graphics.DrawString(Temp, EffectFont, Shadow, (float)(LetterI + ShadowOffset),
+                                        (float)(y + ShadowOffset), Art.SFormat);
+                                e.Graphics.DrawString(Temp, EffectFont, EffectBrush, LetterI, y, Art.SFormat);
+                                LetterI += TempSize.Width;
+                            }
+                            break;
+                        case TextEffects.Spring:
+                            NumFade = EText.Length;
+                            int TempPos = 0;
+                            x = (int)Math.Round((double)(Width - EffectPercent * (StringSize.Width + Width)));
+                            LetterI = x;
+                            for (int i = 0; i < EText.Length; i++)
+                            {
+                                if (EffectPercent < 0.5)
+                                {
+                                    // Letter gaps start at 10 px times the letter count and close to
+                                    // nothing at the half. In the second half, they open again while
+                                    // the row shifts left. Example: 5 letters start 50 px apart.
+                                    EfPerTemp = Bend(EffectPercent, false) * NumFade;
+                                    TempPos = (int)Math.Round((double)(LetterI + i * (NumFade - EfPerTemp * 2f) * 10.0f));
+                                }
+                                else
+                                {
+                                    EfPerTemp = Bend(EffectPercent - 0.5f, true) * NumFade;
+                                    TempPos = (int)Math.Round((double)(LetterI + i * (EfPerTemp * 2f) * 10f -
+                                        (10.0f * NumFade * (EfPerTemp * 2f))));
+                                }
+                                string Temp = EText[i].ToString();
+                                Size TempSize = e.Graphics.MeasureString(Temp, EffectFont, 1000, Art.SFormat).ToSize();
+                                e.Graphics.DrawString(Temp, EffectFont, Shadow, (float)(TempPos + ShadowOffset),
                                     (float)(y + ShadowOffset), Art.SFormat);
-                            e.Graphics.DrawString(Temp, EffectFont, EffectBrush, LetterI, y, Art.SFormat);
-                            LetterI += TempSize.Width;
-                        }
-                        break;
-                    case TextEffects.Spring:
-                        NumFade = EText.Length;
-                        int TempPos = 0;
-                        x = (int)Math.Round((double)(Width - EffectPercent * (StringSize.Width + Width)));
-                        LetterI = x;
-                        for (int i = 0; i < EText.Length; i++)
-                        {
-                            if (EffectPercent < 0.5)
-                            {
-                                // Letter gaps start at 10 px times the letter count and close to
-                                // nothing at the half. In the second half, they open again while
-                                // the row shifts left. Example: 5 letters start 50 px apart.
-                                EfPerTemp = Bend(EffectPercent, false) * NumFade;
-                                TempPos = (int)Math.Round((double)(LetterI + i * (NumFade - EfPerTemp * 2f) * 10.0f));
+                                e.Graphics.DrawString(Temp, EffectFont, EffectBrush, TempPos, y, Art.SFormat);
+                                LetterI += TempSize.Width;
                             }
-                            else
+                            break;
+                        case TextEffects.MarqueeWave:
+                        case TextEffects.Wave:
+                            NumFade = EText.Length;
+                            LetterI = x;
+                            int TempYPos = 0;
+                            for (int i = 0; i < EText.Length; i++)
                             {
-                                EfPerTemp = Bend(EffectPercent - 0.5f, true) * NumFade;
-                                TempPos = (int)Math.Round((double)(LetterI + i * (EfPerTemp * 2f) * 10f -
-                                    (10.0f * NumFade * (EfPerTemp * 2f))));
+                                string Temp = EText[i].ToString();
+                                Size TempSize = e.Graphics.MeasureString(Temp, EffectFont, 1000, Art.SFormat).ToSize();
+                                // Each letter bobs by up to 10% of its height on a cosine of its index
+                                // plus the tick count. The tick term repeats every 15 ticks, or 750
+                                // ms.
+                                TempYPos = y + (int)(((double)TempSize.Height * 0.10d) * Math.Cos((double)((i + (EffectTime / 50) % 15) * 0.41653335f)));
+                                e.Graphics.DrawString(Temp, EffectFont, Shadow, (float)(LetterI + ShadowOffset),
+                                    (float)(TempYPos + ShadowOffset), Art.SFormat);
+                                e.Graphics.DrawString(Temp, EffectFont, EffectBrush, LetterI, TempYPos, Art.SFormat);
+                                LetterI += TempSize.Width;
                             }
-                            string Temp = EText[i].ToString();
-                            Size TempSize = e.Graphics.MeasureString(Temp, EffectFont, 1000, Art.SFormat).ToSize();
-                            e.Graphics.DrawString(Temp, EffectFont, Shadow, (float)(TempPos + ShadowOffset),
-                                (float)(y + ShadowOffset), Art.SFormat);
-                            e.Graphics.DrawString(Temp, EffectFont, EffectBrush, TempPos, y, Art.SFormat);
-                            LetterI += TempSize.Width;
-                        }
-                        break;
-                    case TextEffects.MarqueeWave:
-                    case TextEffects.Wave:
-                        NumFade = EText.Length;
-                        LetterI = x;
-                        int TempYPos = 0;
-                        for (int i = 0; i < EText.Length; i++)
-                        {
-                            string Temp = EText[i].ToString();
-                            Size TempSize = e.Graphics.MeasureString(Temp, EffectFont, 1000, Art.SFormat).ToSize();
-                            // Each letter bobs by up to 10% of its height on a cosine of its index
-                            // plus the tick count. The tick term repeats every 15 ticks, or 750
-                            // ms.
-                            TempYPos = y + (int)(((double)TempSize.Height * 0.10d) * Math.Cos((double)((i + (EffectTime / 50) % 15) * 0.41653335f)));
-                            e.Graphics.DrawString(Temp, EffectFont, Shadow, (float)(LetterI + ShadowOffset),
-                                (float)(TempYPos + ShadowOffset), Art.SFormat);
-                            e.Graphics.DrawString(Temp, EffectFont, EffectBrush, LetterI, TempYPos, Art.SFormat);
-                            LetterI += TempSize.Width;
-                        }
-                        break;
-                    default:
-                        e.Graphics.DrawString(EText, EffectFont, Shadow, (float)(x + ShadowOffset), (float)(y + ShadowOffset), Art.SFormat);
-                        e.Graphics.DrawString(EText, EffectFont, EffectBrush, x, y, Art.SFormat);
-                        break;
+                            break;
+                        default:
+                            e.Graphics.DrawString(EText, EffectFont, Shadow, (float)(x + ShadowOffset), (float)(y + ShadowOffset), Art.SFormat);
+                            e.Graphics.DrawString(EText, EffectFont, EffectBrush, x, y, Art.SFormat);
+                            break;
+                    }
+                }
+                // The base paint runs after the text, and only when SelfTransition is set, which the
+                // constructor does.
+                if (SelfTransition)
+                {
+                    base.OnPaint(e);
                 }
             }
-            // The base paint runs after the text, and only when SelfTransition is set, which the
-            // constructor does.
-            if (SelfTransition)
+            finally
             {
-                base.OnPaint(e);
+                // An exception while drawing must not leave Busy set, or every later paint returns
+                // early and the sign freezes.
+                Busy = false;
             }
-            Busy = false;
         }
 
         /// <summary>Shortcut for a half circle scale change</summary>
