@@ -45,6 +45,7 @@ namespace Teltevex.Signage.Signs {
                 // The timer calls back on a thread-pool thread, not the UI thread.
                 ClockTimer = new System.Threading.Timer(OnTick, null, 1000, 1000);
             }
+            base.OnVisibleChanged(e);
         }
 
         /// <summary>
@@ -58,14 +59,20 @@ namespace Teltevex.Signage.Signs {
             Rectangle MyBox = new Rectangle((Width - MyRadius) / 2, (Height - MyRadius) / 2 - 50,
                 MyRadius, MyRadius);
 
+            RedBrush.Dispose();
             RedBrush = new LinearGradientBrush(
                 MyBox, Color.FromArgb(230, 0, 0), Color.FromArgb(120, 0, 0), 90f);
+            if (ClockBack != Brushes.White) {
+                ClockBack.Dispose();
+            }
             ClockBack = new LinearGradientBrush(
                 MyBox, Color.White, Color.FromArgb(200, 200, 200), 90f);
 
             Rectangle ShadowBox = new Rectangle(MyBox.Left, MyBox.Bottom, MyBox.Width, MyBox.Height / 5);
+            DarkRedBrush.Dispose();
             DarkRedBrush = new LinearGradientBrush(
                 ShadowBox, Color.FromArgb(100, 0, 0), Color.FromArgb(0, 0, 0), 90f);
+            DarkClockBack.Dispose();
             DarkClockBack = new LinearGradientBrush(
                 ShadowBox, Color.FromArgb(150, 150, 150), Color.Black, 90f);
 
@@ -90,7 +97,9 @@ namespace Teltevex.Signage.Signs {
 
             // Limits drawing to the face plus one fifth of its height below it, which is the
             // visible reflection (300 + 60).
-            e.Graphics.Clip = new Region(new Rectangle(MyBox.Left, MyBox.Top, MyBox.Width, MyBox.Height + MyBox.Height / 5));
+            using (Region Face = new Region(new Rectangle(MyBox.Left, MyBox.Top, MyBox.Width, MyBox.Height + MyBox.Height / 5))) {
+                e.Graphics.Clip = Face;
+            }
             GraphicsPath path = new GraphicsPath();
 
             // For a 300 box: ring 30 thick, ClockRadius 195, ClockCentre 9.
@@ -101,12 +110,14 @@ namespace Teltevex.Signage.Signs {
             path.AddEllipse(MyBox.Left + 5, MyBox.Top + 5, MyBox.Width - 10, MyBox.Height - 10);
             e.Graphics.FillPath(ClockBack, path);
 
+            path.Dispose();
             path = new GraphicsPath();
             path.AddEllipse(ShadowBox.Left + 5, ShadowBox.Top + 5, ShadowBox.Width - 10, ShadowBox.Height - 10);
             e.Graphics.FillPath(DarkClockBack, path);
 
             // Two ellipses in one path fill as a ring, because the default alternate fill mode
             // leaves the inner one hollow.
+            path.Dispose();
             path = new GraphicsPath();
             path.AddEllipse(ShadowBox.Left, ShadowBox.Top, ShadowBox.Width, ShadowBox.Height);
             path.AddEllipse(ShadowBox.Left + ShadowThickness, ShadowBox.Top + ShadowThickness,
@@ -116,13 +127,15 @@ namespace Teltevex.Signage.Signs {
 
             // Drop shadow offset 5 px down and right, drawn before the red ring so the ring covers
             // it.
+            path.Dispose();
             path = new GraphicsPath();
             path.AddEllipse(MyBox.Left + 5, MyBox.Top + 5, MyBox.Width, MyBox.Height);
             path.AddEllipse(MyBox.Left + 5 + ShadowThickness, MyBox.Top + 5 + ShadowThickness,
                 MyBox.Width - ShadowThickness - ShadowThickness,
-                MyBox.Height - 5 - ShadowThickness - ShadowThickness);
+                MyBox.Height - ShadowThickness - ShadowThickness);
             e.Graphics.FillPath(Shadow, path);
 
+            path.Dispose();
             path = new GraphicsPath();
             path.AddEllipse(MyBox.Left, MyBox.Top, MyBox.Width, MyBox.Height);
             path.AddEllipse(MyBox.Left + ShadowThickness, MyBox.Top + ShadowThickness,
@@ -156,6 +169,7 @@ namespace Teltevex.Signage.Signs {
             // The disc clips to its own window, so the current clip is kept for the hands.
             Region Previous = e.Graphics.Clip;
             int InnerRadius = DiskThickness / 2;
+            path.Dispose();
             path = new GraphicsPath();
             path.AddArc(CentreX - DiskThickness - ClockCentre / 4f, CentreY + DiskYDisplacement - DiskThickness - ClockCentre / 4f,
                 DiskThickness + DiskThickness + ClockCentre / 2f, DiskThickness + DiskThickness + ClockCentre / 2f, 47f, 86f);
@@ -165,13 +179,16 @@ namespace Teltevex.Signage.Signs {
 
             // A window in the lower part of the disc, between radius 30 and 60, spanning about 50°
             // to 130°.
+            path.Dispose();
             path = new GraphicsPath();
             path.AddArc(CentreX - DiskThickness, CentreY + DiskYDisplacement - DiskThickness,
                 DiskThickness + DiskThickness, DiskThickness + DiskThickness, 50f, 80f);
             path.AddArc(CentreX - InnerRadius, CentreY + DiskYDisplacement - InnerRadius,
                 InnerRadius + InnerRadius, InnerRadius + InnerRadius, 125f, -70f);
 
-            e.Graphics.Clip = new Region(path);
+            using (Region Window = new Region(path)) {
+                e.Graphics.Clip = Window;
+            }
             LinearGradientBrush DayBrush = new LinearGradientBrush(
                 new Rectangle(CentreX - DiskThickness, 20 + CentreY - DiskThickness, 
                     DiskThickness + DiskThickness, DiskThickness + DiskThickness),
@@ -250,6 +267,16 @@ namespace Teltevex.Signage.Signs {
             e.Graphics.DrawLine(MinuteHandRed, CentreX, CentreY, SecondHandX, SecondHandY);
             e.Graphics.DrawLine(SecondHandBlack, CentreX, CentreY, HourHandX, HourHandY);
             e.Graphics.DrawLine(HourHandBlack, CentreX, CentreY, MinuteHandX, MinuteHandY);
+
+            path.Dispose();
+            Previous.Dispose();
+            DayBrush.Dispose();
+            SecondHand.Dispose();
+            SecondHandBlack.Dispose();
+            HourHand.Dispose();
+            HourHandBlack.Dispose();
+            MinuteHand.Dispose();
+            MinuteHandRed.Dispose();
         }
 
         protected override void OnResize(EventArgs e) {

@@ -94,18 +94,19 @@ namespace Teltevex.Signage.Signs
             try
             {
                 // The image name is appended to MediaFolder() with no separator added.
-                Bitmap orig = new Bitmap(SignageClient.MediaFolder() + this.Image);
-                // Drawing into a fresh bitmap lets the file-backed one be disposed, since a Bitmap
-                // loaded from a file keeps that file locked while it lives.
-                Bitmap bmp = new Bitmap(orig.Width, orig.Height);
-                Graphics g = Graphics.FromImage(bmp);
+                using (Bitmap orig = new Bitmap(SignageClient.MediaFolder() + this.Image))
+                {
+                    // Drawing into a fresh bitmap lets the file-backed one be disposed, since a
+                    // Bitmap loaded from a file keeps that file locked while it lives; the usings
+                    // release it also when the copy cannot be made.
+                    Bitmap bmp = new Bitmap(orig.Width, orig.Height);
+                    using (Graphics g = Graphics.FromImage(bmp))
+                    {
+                        g.DrawImage(orig, 0, 0, orig.Width, orig.Height);
+                    }
 
-                g.DrawImage(orig, 0, 0, orig.Width, orig.Height);
-
-                g.Dispose();
-                orig.Dispose();
-
-                return bmp;
+                    return bmp;
+                }
             }
             catch (Exception e)
             {

@@ -393,15 +393,17 @@ namespace Teltevex.Signage.Signs
                     // are copied into a new bitmap and the original is released at once, so the
                     // media file can be replaced while the sign is showing. Passing width and
                     // height to DrawImage draws at pixel size, ignoring the file's DPI.
-                    Bitmap NewBitmap = new Bitmap(SignageClient.MediaFolder() + Media);
-                    Bitmap NewImage = new Bitmap(NewBitmap.Width, NewBitmap.Height);
-                    Graphics NewGraphics = Graphics.FromImage(NewImage);
-                    NewGraphics.DrawImage(NewBitmap, 0, 0, NewBitmap.Width, NewBitmap.Height);
-                    NewGraphics.Dispose();
-                    NewBitmap.Dispose();
-                    // The caller owns the returned bitmap. Null means the file was missing or
-                    // unreadable, and the error is already logged.
-                    return NewImage;
+                    using (Bitmap NewBitmap = new Bitmap(SignageClient.MediaFolder() + Media))
+                    {
+                        Bitmap NewImage = new Bitmap(NewBitmap.Width, NewBitmap.Height);
+                        using (Graphics NewGraphics = Graphics.FromImage(NewImage))
+                        {
+                            NewGraphics.DrawImage(NewBitmap, 0, 0, NewBitmap.Width, NewBitmap.Height);
+                        }
+                        // The caller owns the returned bitmap. Null means the file was missing or
+                        // unreadable, and the error is already logged.
+                        return NewImage;
+                    }
                 }
                 else
                 {

@@ -60,13 +60,15 @@ namespace Teltevex.Signage.Signs
                 {
                     // Image is relative to MediaFolder. The picture is drawn onto a new bitmap and
                     // the original is disposed, so the file is not kept open.
-                    Bitmap Original = new Bitmap(SignageClient.MediaFolder() + Image);
-                    Bitmap New = new Bitmap(Original.Width, Original.Height);
-                    Graphics g = Graphics.FromImage(New);
-                    g.DrawImage(Original, 0, 0, Original.Width, Original.Height);
-                    g.Dispose();
-                    Original.Dispose();
-                    return New;
+                    using (Bitmap Original = new Bitmap(SignageClient.MediaFolder() + Image))
+                    {
+                        Bitmap New = new Bitmap(Original.Width, Original.Height);
+                        using (Graphics g = Graphics.FromImage(New))
+                        {
+                            g.DrawImage(Original, 0, 0, Original.Width, Original.Height);
+                        }
+                        return New;
+                    }
                 }
                 catch (Exception exp)
                 {

@@ -63,35 +63,40 @@ namespace Teltevex.Signage.TimeDate
 
     public void Load(TimeDateMedia NewMedia, int NewDuration)
     {
-      //
-      //  Stop any previous timer
-      //
-      if (MyTimer != null)
+      // OnTick runs on a thread-pool thread and reads and replaces Count and MyTimer under the
+      // same lock, so a last tick of the old timer can neither stop the new one nor miscount.
+      lock(this)
       {
-        // Any earlier timer is stopped before reloading so it cannot keep counting and end the new
-        // sign early. Count is reset to zero below for the same reason.
-        MyTimer.Dispose();
-        MyTimer = null;
+        //
+        //  Stop any previous timer
+        //
+        if (MyTimer != null)
+        {
+          // Any earlier timer is stopped before reloading so it cannot keep counting and end the new
+          // sign early. Count is reset to zero below for the same reason.
+          MyTimer.Dispose();
+          MyTimer = null;
+        }
+
+        //
+        //  Setup that can cause a re draw
+        //
+        Duration = NewDuration;
+        // A duration under 2 seconds is raised to 2, so the clock shows for at least 8 ticks.
+        if (Duration < 2)
+          Duration = 2;
+        ShowDate = NewMedia.ShowDate;
+        TwentFourHour = NewMedia.TwentyFourHour;
+        Style = NewMedia.Style;
+        BackgroundColor = NewMedia.BackColor;
+        CurrentImage = NewMedia.GetImage();
+        Count = 0;
+
+        //
+        //  Start timer that will redraw the clock four times a second
+        //
+        MyTimer = new System.Threading.Timer(new TimerCallback(OnTick), null, 250, 250);
       }
-
-      //
-      //  Setup that can cause a re draw
-      //
-      Duration = NewDuration;
-      // A duration under 2 seconds is raised to 2, so the clock shows for at least 8 ticks.
-      if (Duration < 2)
-        Duration = 2;
-      ShowDate = NewMedia.ShowDate;
-      TwentFourHour = NewMedia.TwentyFourHour;
-      Style = NewMedia.Style;
-      BackgroundColor = NewMedia.BackColor;
-      CurrentImage = NewMedia.GetImage();
-      Count = 0;
-
-      //
-      //  Start timer that will redraw the clock four times a second
-      //
-      MyTimer = new System.Threading.Timer(new TimerCallback(OnTick), null, 250, 250);
     }
 
         /// <summary>
@@ -107,18 +112,22 @@ namespace Teltevex.Signage.TimeDate
     /// </summary>
     private void OnTick(object State)
         {
-        Count++;
-        if(Count >= Duration * 4)
+        bool Last = false;
+        lock(this)
             {
+            Count++;
             // The timer is stopped before Ended is raised so that later ticks stop counting and
-            // redrawing. Ended is raised on the timer thread, so handlers must marshal to the UI
-            // thread themselves.
-            if(MyTimer != null)
+            // redrawing. Only the tick that stops it ends the sign, and Ended is raised outside
+            // the lock on the timer thread, so handlers must marshal to the UI thread themselves.
+            if(Count >= Duration * 4 && MyTimer != null)
                 {
                 MyTimer.Dispose();
                 MyTimer = null;
+                Last = true;
                 }
-
+            }
+        if(Last)
+            {
             //
             //  Let the Sign Player know the image has completed its job, and allow it to proceed
             //
@@ -236,11 +245,13 @@ namespace Teltevex.Signage.TimeDate
                 MyPath.AddEllipse(Circle.Left + 5, Circle.Top + 5, Circle.Width - 10, Circle.Height - 10);
                 Canvas.FillPath(BackWhite, MyPath);
 
+                MyPath.Dispose();
                 MyPath = new System.Drawing.Drawing2D.GraphicsPath();
                 MyPath.AddEllipse(Circle.Left + Space + Space, Circle.Top + Space + Space, Circle.Width, Circle.Height);
                 MyPath.AddEllipse(Circle.Left + Space + Space + SubSpace, Circle.Top + Space + Space + SubSpace, Circle.Width - Space - Space - SubSpace - SubSpace, Circle.Height - Space - Space - SubSpace - SubSpace);
                 Canvas.FillPath(Art.ShadowBrush, MyPath);
 
+                MyPath.Dispose();
                 MyPath = new System.Drawing.Drawing2D.GraphicsPath();
                 MyPath.AddEllipse(Circle.Left, Circle.Top, Circle.Width, Circle.Height);
                 MyPath.AddEllipse(Circle.Left + SubSpace, Circle.Top + SubSpace, Circle.Width - SubSpace - SubSpace, Circle.Height - SubSpace - SubSpace);
@@ -316,6 +327,16 @@ namespace Teltevex.Signage.TimeDate
                 Canvas.DrawLine(FPen3, (float)CenterX, (float)CenterY, XX, XX2);
                 Canvas.DrawLine(FPen, (float)CenterX, (float)CenterY, VX, VX2);
                 Canvas.DrawLine(FPen2, (float)CenterX, (float)CenterY, HX, HX2);
+                MyPath.Dispose();
+                BackRed.Dispose();
+                BackWhite.Dispose();
+                VF.Dispose();
+                MyPen.Dispose();
+                FPen.Dispose();
+                MyPen2.Dispose();
+                FPen2.Dispose();
+                MyPen3.Dispose();
+                FPen3.Dispose();
                 break;
 
             case "simple":
@@ -326,7 +347,8 @@ namespace Teltevex.Signage.TimeDate
                     NewSpace = new Rectangle(CenterX - (int)(Bounds.Width * 0.5f), CenterY - (int)(Bounds.Height * 0.35f), Bounds.Width, (int)(Bounds.Height * 0.4f));
                 else
                     NewSpace = new Rectangle(CenterX - (int)(Bounds.Width * 0.5f), CenterY - (int)(Bounds.Height * 0.20f), Bounds.Width, (int)(Bounds.Height * 0.4f));
-                Art.FillRoundRectangle(Canvas, new System.Drawing.Drawing2D.LinearGradientBrush(new Rectangle(NewSpace.Left - 1, NewSpace.Top - 1, NewSpace.Width + 2, NewSpace.Height + 2), Color.Black, Color.FromArgb(60, 60, 60), 270f), NewSpace, 0.1f);
+                using(Brush TimeBrush = new System.Drawing.Drawing2D.LinearGradientBrush(new Rectangle(NewSpace.Left - 1, NewSpace.Top - 1, NewSpace.Width + 2, NewSpace.Height + 2), Color.Black, Color.FromArgb(60, 60, 60), 270f))
+                    Art.FillRoundRectangle(Canvas, TimeBrush, NewSpace, 0.1f);
                 // In 24-hour mode the hour is not zero-padded, for example "7:05". The text is 0.8
                 // of the box height, against 0.6 when " am" or " pm" makes the string longer.
                 if(TwentyFourHour)
@@ -361,7 +383,8 @@ namespace Teltevex.Signage.TimeDate
                 if(ShowDate)
                     {
                     NewSpace = new Rectangle(CenterX - (int)(Bounds.Width * 0.5f), CenterY  + (int)(Bounds.Height * 0.1f), Bounds.Width, (int)(Bounds.Height * 0.3f));
-                    Art.FillRoundRectangle(Canvas, new System.Drawing.Drawing2D.LinearGradientBrush(new Rectangle(NewSpace.Left - 1, NewSpace.Top - 1, NewSpace.Width + 2, NewSpace.Height + 2), Color.Black, Color.FromArgb(60, 60, 60), 270f), NewSpace, 0.1f);
+                    using(Brush DateBrush = new System.Drawing.Drawing2D.LinearGradientBrush(new Rectangle(NewSpace.Left - 1, NewSpace.Top - 1, NewSpace.Width + 2, NewSpace.Height + 2), Color.Black, Color.FromArgb(60, 60, 60), 270f))
+                        Art.FillRoundRectangle(Canvas, DateBrush, NewSpace, 0.1f);
                     Art.DrawTextInMiddle(Canvas, Current.Day + " " + MonthNames[Current.Month - 1].Substring(0, 3) + " " + string.Format("{0:0000}", Current.Year), NewSpace.Height * 0.8f, Brushes.White, new Rectangle(NewSpace.Left + 1, NewSpace.Top + 1, NewSpace.Width - 2, NewSpace.Height - 2));
                     }
 
@@ -383,6 +406,7 @@ namespace Teltevex.Signage.TimeDate
                 MyPath.CloseFigure();
                 Canvas.FillPath(Art.ShadowBrush, MyPath);
 
+                MyPath.Dispose();
                 MyPath = new System.Drawing.Drawing2D.GraphicsPath();
                 MyPath.AddLine(NewSpace.Left - Space, NewSpace.Top - Space, NewSpace.Right + Space, NewSpace.Top - Space);
                 MyPath.AddLine(NewSpace.Right + Shadow + Space, NewSpace.Top + Shadow - Space, NewSpace.Right + Shadow + Space, NewSpace.Bottom + Shadow + Space);
@@ -430,7 +454,8 @@ namespace Teltevex.Signage.TimeDate
                         }
                     else
                         {
-                        Art.FillRoundRectangle(Canvas, new SolidBrush(Color.FromArgb(150, 0, 0)), MyRectangle, 0.1f);
+                        using(Brush PmBrush = new SolidBrush(Color.FromArgb(150, 0, 0)))
+                            Art.FillRoundRectangle(Canvas, PmBrush, MyRectangle, 0.1f);
                         Art.DrawTextInMiddle(Canvas, "pm", MyRectangle.Height * 0.75f, Brushes.White, MyRectangle);
                         }
                     }
@@ -441,6 +466,7 @@ namespace Teltevex.Signage.TimeDate
                 if(ShowDate)
                     {
                     NewSpace = new Rectangle(CenterX - (int)(Bounds.Width * 0.5f), CenterY + (int)(Bounds.Height * 0.1f), Bounds.Width, (int)(Bounds.Height * 0.3f));
+                    MyPath.Dispose();
                     MyPath = new System.Drawing.Drawing2D.GraphicsPath();
                     MyPath.AddLine(NewSpace.Left, NewSpace.Top, NewSpace.Right, NewSpace.Top);
                     MyPath.AddLine(NewSpace.Right + Shadow, NewSpace.Top + Shadow, NewSpace.Right + Shadow, NewSpace.Bottom + Shadow);
@@ -448,6 +474,7 @@ namespace Teltevex.Signage.TimeDate
                     MyPath.CloseFigure();
                     Canvas.FillPath(Art.ShadowBrush, MyPath);
 
+                    MyPath.Dispose();
                     MyPath = new System.Drawing.Drawing2D.GraphicsPath();
                     MyPath.AddLine(NewSpace.Left - Space, NewSpace.Top - Space, NewSpace.Right + Space, NewSpace.Top - Space);
                     MyPath.AddLine(NewSpace.Right + Shadow + Space, NewSpace.Top + Shadow - Space, NewSpace.Right + Shadow + Space, NewSpace.Bottom + Shadow + Space);
@@ -464,6 +491,7 @@ namespace Teltevex.Signage.TimeDate
                     DrawNumber(Canvas, MonthNames[Current.Month - 1].Substring(0, 3), new Rectangle(NewSpace.Left + (int)VP - SubSpace - SubSpace, NewSpace.Top + SubSpace, (int)VP, NewSpace.Height - SubSpace - SubSpace), Color.Black);
                     DrawNumber(Canvas, string.Format("{0:0000}", Current.Year), new Rectangle(NewSpace.Left + (int)(VP + VP) - SubSpace, NewSpace.Top + SubSpace, (int)(VP + SubSpace), NewSpace.Height - SubSpace - SubSpace), Color.Black);
                     }
+                MyPath.Dispose();
                 break;
             }
         }
@@ -495,9 +523,11 @@ namespace Teltevex.Signage.TimeDate
             MyPath.CloseFigure();
             MyPath.AddRectangle(new Rectangle(Bounds.Left + Space + (int)Width, Bounds.Top + Space + (int)Width, Bounds.Width - Space - (int)Width, Bounds.Height - Space - (int)Width));
             Canvas.FillPath(Art.ShadowBrush, MyPath);
-            Art.FillRoundRectangle(Canvas, new SolidBrush(Back), new Rectangle(Bounds.Left + Space, Bounds.Top + Space, Bounds.Width - Space - Space, Bounds.Height - Space - Space), 0.2f);
+            using(Brush BackBrush = new SolidBrush(Back))
+                Art.FillRoundRectangle(Canvas, BackBrush, new Rectangle(Bounds.Left + Space, Bounds.Top + Space, Bounds.Width - Space - Space, Bounds.Height - Space - Space), 0.2f);
             Art.DrawTextInMiddle(Canvas, NewNumber, (Bounds.Height - Space * 4) * 0.75f, Brushes.White, new Rectangle(Bounds.Left + (int)(Space * 1.5), Bounds.Top + (int)(Space * 1.5), Bounds.Width - Space * 3, Bounds.Height - Space * 3));
 
+            MyPath.Dispose();
             MyPath = new System.Drawing.Drawing2D.GraphicsPath();
             // Each half of the card gets its own faint gradient, so the two halves read as
             // separate flaps.
@@ -507,6 +537,7 @@ namespace Teltevex.Signage.TimeDate
             MyPath.CloseFigure();
             System.Drawing.Drawing2D.LinearGradientBrush Shine = new System.Drawing.Drawing2D.LinearGradientBrush(new Rectangle(Bounds.Left + Space, Bounds.Top + Space, Bounds.Width - Space - Space, Bounds.Height / 2 - Space), Color.FromArgb(30, Color.Black), Color.FromArgb(30, Color.White), 270f);
             Canvas.FillPath(Shine, MyPath);
+            MyPath.Dispose();
             MyPath = new System.Drawing.Drawing2D.GraphicsPath();
             MyPath.AddArc(Bounds.Right - Space - SubSpace, Bounds.Bottom - Space - SubSpace, SubSpace, SubSpace, 0, 90);
             MyPath.AddArc(Bounds.Left + Space, Bounds.Bottom - Space - SubSpace, SubSpace, SubSpace, 90, 90);
@@ -527,17 +558,22 @@ namespace Teltevex.Signage.TimeDate
             Canvas.FillEllipse(Brushes.Black, Bounds.Right - Space - Space - (int)Width * 3, Bounds.Top + Bounds.Height / 2 - Space - (int)Width, (int)Width * 3, (int)Width * 3);
             Canvas.FillEllipse(Brushes.Black, Bounds.Right - Space - Space - (int)Width * 3, Bounds.Top + Bounds.Height / 2 + Space - (int)Width * 2, (int)Width * 3, (int)Width * 3);
 
+            MyPath.Dispose();
             MyPath = new System.Drawing.Drawing2D.GraphicsPath();
             MyPath.AddArc(Bounds.Left + Space + Space + (int)Width, Bounds.Top + Bounds.Height / 2 - Space, (int)Width, (int)Width, 180, 180);
             MyPath.AddArc(Bounds.Left + Space + Space + (int)Width, Bounds.Top + Bounds.Height / 2 + Space - (int)Width, (int)Width, (int)Width, 0, 180);
             MyPath.CloseFigure();
             Canvas.FillPath(Brushes.Gray, MyPath);
 
+            MyPath.Dispose();
             MyPath = new System.Drawing.Drawing2D.GraphicsPath();
             MyPath.AddArc(Bounds.Right - Space - Space - (int)Width * 2, Bounds.Top + Bounds.Height / 2 - Space, (int)Width, (int)Width, 180, 180);
             MyPath.AddArc(Bounds.Right - Space - Space - (int)Width * 2, Bounds.Top + Bounds.Height / 2 + Space - (int)Width, (int)Width, (int)Width, 0, 180);
             MyPath.CloseFigure();
             Canvas.FillPath(Brushes.Gray, MyPath);
+            MyPath.Dispose();
+            Shine.Dispose();
+            Shine2.Dispose();
             }
     }
 }
