@@ -543,8 +543,12 @@ namespace Teltevex.Tests
 		{
 			Media("video.avi", Avi(20));
 			WMPHolder W = new WMPHolder();
+			Thread EndedOn = null;
+			W.Ended += delegate { EndedOn = Thread.CurrentThread; };
 			// A file ends with its length (1 s); the stream, which has none, by its duration.
 			Assert.InRange(Play(W, H => W.Ended += H, () => W.Play(Stream ? Source : MediaFolder + Source, 1, Stream, Stream)), Seconds, Seconds + 3);
+			// Ended comes on the UI thread, as the player's handlers need.
+			Assert.Same(Thread.CurrentThread, EndedOn);
 		}
 
 		[Theory]
@@ -569,6 +573,22 @@ namespace Teltevex.Tests
 			FlashHolder F = new FlashHolder();
 			// Ends near the last frame; early on an fscommand "complete"; forced, after 1 s.
 			Assert.InRange(Play(F, H => F.Ended += H, () => F.Play(File1, 1, Force)), Seconds, Seconds + 1.5);
+			if (Command == null) return;
+			// Hidden and shown again after it ended itself, a forced movie does not end again.
+			using (Form G = Host(F = new FlashHolder(), 400, 300))
+			{
+				int Ends = 0;
+				F.Ended += delegate { Ends++; };
+				F.Play(File1, 1, true);
+				F.Visible = true;
+				Pump(() => Ends > 0);
+				F.Visible = false;
+				F.Visible = true;
+				DateTime Until = DateTime.Now.AddSeconds(1.5);
+				Pump(() => Ends > 1 || DateTime.Now > Until);
+				F.Visible = false;
+				Assert.Equal(1, Ends);
+			}
 		}
 
 		#endregion
@@ -689,24 +709,31 @@ namespace Teltevex.Tests
 				Assert.True(Same(Color.Blue, B.GetPixel(500, 1)));
 				Assert.True(Same(Color.Lime, B.GetPixel(50, 50)));
 				Assert.InRange(Count(B, new Rectangle(890, 5, 105, 90), C => !Same(C, Color.Blue)), 500, 9000);
+				// With no playlist (the rotation's retry state) the info bar still paints.
+				Playlists.Clear();
+				Render(I);
 			}
 		}
 
 		[Theory]
-		[InlineData(typeof(InfoBar), "MyInfo")]
-		[InlineData(typeof(TickerBar), "MyTicker")]
-		public void PopupSignsPlayInTurnThenTheBarCompletes(Type Kind, string Prefix)
+		[InlineData(typeof(InfoBar), "MyInfo", false)]
+		[InlineData(typeof(TickerBar), "MyTicker", false)]
+		[InlineData(typeof(InfoBar), "MyInfo", true)]
+		[InlineData(typeof(TickerBar), "MyTicker", true)]
+		public void PopupSignsPlayInTurnThenTheBarCompletes(Type Kind, string Prefix, bool Rotating)
 		{
 			Media("pic.png", Png(10, Stripes));
 			Media("ck.xml", "<custommedia><type>Clock</type></custommedia>");
-			LoadPlaylist("", "");
 			string Flag = (Kind == typeof(InfoBar) ? "infobar" : "tickerbar") + "=\"true\" duration=\"1\"";
+			LoadPlaylist("", Rotating ? "<sign name=\"R\" media=\"pic.png\" " + Flag + " />" : "");
 			Control Bar = (Control)Activator.CreateInstance(Kind);
 			using (Form F = Host(Bar, 600, 300))
 			{
 				Bar.Visible = true;
 				bool Complete = false, ClockShown = false;
 				Kind.GetEvent("OnPopupComplete").AddEventHandler(Bar, (SimpleEventHandler)delegate { Complete = true; });
+				// Rotating, both wait until the bar's own sign (1 s) ends.
+				if (Rotating) Kind.GetMethod("LoadNext" + Prefix.Substring(2) + "Sign").Invoke(Bar, null);
 				DateTime Start = DateTime.Now;
 				// The second waits in the queue until the first ends.
 				foreach (string File1 in new[] { "pic.png", "ck.xml" }) Kind.GetMethod("LoadPopupSign", new[] { typeof(Sign) }).Invoke(Bar, new object[] { NewSign(File1, Flag) });
@@ -717,7 +744,7 @@ namespace Teltevex.Tests
 				Assert.True(ClockShown);
 				// Idle again, so the next popup plays at once.
 				Assert.Null(Get(Bar, "MyCurrent" + Prefix.Substring(2) + "Sign"));
-				Assert.InRange((DateTime.Now - Start).TotalSeconds, 1.8, 5);
+				Assert.InRange((DateTime.Now - Start).TotalSeconds, Rotating ? 2.8 : 1.8, 5);
 			}
 		}
 

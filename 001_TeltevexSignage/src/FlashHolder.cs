@@ -256,6 +256,7 @@ namespace Teltevex.Signage
                 {
                     FlashTimer = new System.Threading.Timer(new System.Threading.TimerCallback(OnTick), null, 100, 100);
                 }
+                base.OnVisibleChanged(e);
             }
 
             void MyFlash_OnFSCommand(object sender, string command, string args)
@@ -267,6 +268,7 @@ namespace Teltevex.Signage
                     if (command.ToLower() == "complete")
                     {
                         MyFlash.FlashMethod_Stop();
+                        this.Playing = false;
                         if (FlashTimer != null)
                         {
                             FlashTimer.Dispose();
@@ -318,6 +320,10 @@ namespace Teltevex.Signage
                     // StartPlay is set before the timer starts, so the first tick measures from
                     // this moment.
                     StartPlay = DateTime.Now;
+                    if (FlashTimer != null)
+                    {
+                        FlashTimer.Dispose();
+                    }
                     FlashTimer = new System.Threading.Timer(new System.Threading.TimerCallback(OnTick), null, 100, 100);
                 }
                 else

@@ -157,11 +157,11 @@ namespace Teltevex.Signage
         private void Completed()
         {
             Console.WriteLine("Completed");
-            // In popup mode the next queued popup is loaded with FromQueue true, so it plays at
-            // once instead of being queued again. When the queue is empty, Stop clears the bar and
-            // OnPopupComplete is raised. Rotation is not restarted here; that is left to the
-            // handler.
-            if (IsPopup)
+            // In popup mode, or when a popup waits after a rotation item, the next queued popup is
+            // loaded with FromQueue true, so it plays at once instead of being queued again. When
+            // the queue is empty, Stop clears the bar and OnPopupComplete is raised. Rotation is
+            // not restarted here; that is left to the handler.
+            if (IsPopup || MyPopupQueue.Count > 0)
             {
                 Console.WriteLine(MyPopupQueue.Count);
                 if (MyPopupQueue.Count > 0)
@@ -182,8 +182,8 @@ namespace Teltevex.Signage
             if (CurrentInfoSign != null)
                 SelectedSign = CurrentInfoSign.SignType;
             // MediaStream and WMVideo both play in the Windows Media holder, so neither type hides
-            // it. The Windows Media, QuickTime and Flash holders are null-checked because their
-            // creation in the constructor can fail and leave them null.
+            // it. The Windows Media, QuickTime, Flash and web holders are null-checked because
+            // their creation in the constructor can fail and leave them null.
             if (SelectedSign != SignTypes.WMVideo && SelectedSign != SignTypes.MediaStream && MyInfoWMVideo != null && MyInfoWMVideo.Visible)
             {
                 if (MyInfoWMVideo.InvokeRequired)
@@ -240,7 +240,7 @@ namespace Teltevex.Signage
                 else
                     MyInfoNews.SetVisible(false);
             }
-            if (SelectedSign != SignTypes.Web && MyInfoWeb.Visible)
+            if (SelectedSign != SignTypes.Web && MyInfoWeb != null && MyInfoWeb.Visible)
             {
                 if (MyInfoWeb.InvokeRequired)
                     MyInfoWeb.Invoke(new VBool(MyInfoWeb.SetVisible), new object[] { false });
@@ -345,10 +345,11 @@ namespace Teltevex.Signage
                 NextInfoTimer.Dispose();
                 NextInfoTimer = null;
             }
+            base.Dispose(disposing);
         }
         private void OnInfoTick(Object State)
         {
-            LoadNextInfoSign();
+            Completed();
         }
         private void OnPopupTick(Object State)
         {
@@ -391,7 +392,7 @@ namespace Teltevex.Signage
         {
             // A popup that arrives while any item is showing, rotation or popup, only waits in the
             // queue. A sign already queued, as judged by Queue.Contains (Equals), is not added
-            // twice. Only Completed reads the queue, and only while IsPopup is set.
+            // twice. Only Completed reads the queue, when the current item ends.
             if (!FromQueue && CurrentInfoSign != null)
             {
                 if (!MyPopupQueue.Contains(NewSign))
@@ -545,7 +546,7 @@ namespace Teltevex.Signage
                         break;
                     case Teltevex.Signage.Signs.SignTypes.Web:
                         HTML = ((WebMedia)CurrentInfoSign.GetMedia()).GetFeed();
-                        if (string.IsNullOrEmpty(HTML))
+                        if (MyInfoWeb == null || string.IsNullOrEmpty(HTML))
                         {
                             Completed();
                             return;
@@ -691,7 +692,7 @@ namespace Teltevex.Signage
                         break;
                     case Teltevex.Signage.Signs.SignTypes.Web:
                         HTML = ((WebMedia)CurrentInfoSign.GetMedia()).GetFeed();
-                        if (string.IsNullOrEmpty(HTML))
+                        if (MyInfoWeb == null || string.IsNullOrEmpty(HTML))
                             PlayInfoBlank();
                         else
                         {
@@ -750,9 +751,10 @@ namespace Teltevex.Signage
 
             bounds = new Rectangle(0, 0, Width, Height);
             int margin = Style.DefaultMargin;
-            // OnPaint reads Playlists.CurrentPlaylist without a check, so a playlist must be
-            // current whenever the bar paints. An angle of 90 runs the gradient top to bottom from
-            // InfoBarColor to InfoBarColorFade.
+            // With no current playlist there is nothing to draw but the background.
+            if (Playlists.CurrentPlaylist == null)
+                return;
+            // An angle of 90 runs the gradient top to bottom from InfoBarColor to InfoBarColorFade.
             System.Drawing.Drawing2D.LinearGradientBrush brush = new System.Drawing.Drawing2D.LinearGradientBrush(bounds, Playlists.CurrentPlaylist.InfoBarColor, Playlists.CurrentPlaylist.InfoBarColorFade, 90);
             e.Graphics.FillRectangle(brush, bounds);
             brush.Dispose();

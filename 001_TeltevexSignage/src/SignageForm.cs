@@ -395,8 +395,9 @@ namespace Teltevex.Signage
 
 		private void LoadNextSign()
 		{
-			// Timers are created with a period equal to their due time, so they keep firing until
-			// disposed here. This must come first so a pending tick cannot start a second load.
+			// Timers other than the popups' one-shot are created with a period equal to their due
+			// time, so they keep firing until disposed here. This must come first so a pending tick
+			// cannot start a second load.
 			if (NextTimer != null)
 			{
 				NextTimer.Dispose();
@@ -682,7 +683,7 @@ namespace Teltevex.Signage
 						break;
 					case SignTypes.Web:
 						NextFeed = ((WebMedia)CurrentSign.GetMedia()).GetFeed();
-						if (String.IsNullOrEmpty(NextFeed))
+						if (MyWeb == null || String.IsNullOrEmpty(NextFeed))
 						{
 							PlayClock();
 						}
@@ -713,9 +714,9 @@ namespace Teltevex.Signage
 			{
 				MyInfoBar.LoadPopupSign(CurrentSign);
 				MyInfoBar.Visible = true;
-				// The timer fires after 1 ms, so the next sign loads almost at once while the
+				// The timer fires once after 1 ms, so the next sign loads almost at once while the
 				// popup bar stays shown; the bar is hidden only when it raises OnPopupComplete.
-				NextTimer = new System.Threading.Timer(new System.Threading.TimerCallback(OnTick), null, 1, 1);
+				NextTimer = new System.Threading.Timer(new System.Threading.TimerCallback(OnTick), null, 1, System.Threading.Timeout.Infinite);
 			}
 		}
 
@@ -726,7 +727,7 @@ namespace Teltevex.Signage
 			{
 				MyTickerBar.LoadPopupSign(CurrentSign);
 				MyTickerBar.Visible = true;
-				NextTimer = new System.Threading.Timer(new System.Threading.TimerCallback(OnTick), null, 1, 1);
+				NextTimer = new System.Threading.Timer(new System.Threading.TimerCallback(OnTick), null, 1, System.Threading.Timeout.Infinite);
 			}
 		}
 
@@ -847,7 +848,7 @@ namespace Teltevex.Signage
 					MyNews.SetVisible(false);
 				}
 			}
-			if (Type != SignTypes.Web && MyWeb.Visible)
+			if (Type != SignTypes.Web && MyWeb != null && MyWeb.Visible)
 			{
 				if (MyWeb.InvokeRequired)
 				{
@@ -1119,7 +1120,7 @@ namespace Teltevex.Signage
 
 			// The clip keeps the captured frame, which is drawn at full form size, off the bar
 			// areas.
-			e.Graphics.Clip = new Region(Current);
+			e.Graphics.SetClip(Current);
 
 			// Draw the image.
 			if (CurrentImage != null)

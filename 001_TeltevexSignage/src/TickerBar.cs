@@ -130,14 +130,15 @@ namespace Teltevex.Signage {
       Completed();
     }
     /// <summary>
-    /// Every viewer's Ended event and both timer callbacks end here. In popup mode the next queued
-    /// popup starts; when the queue is empty, the bar stops and raises OnPopupComplete. This class
-    /// never restarts the ticker by itself after the last popup.
+    /// Every viewer's Ended event and both timer callbacks end here. In popup mode, or when a popup
+    /// waits after a ticker item, the next queued popup starts; when the queue is empty, the bar
+    /// stops and raises OnPopupComplete. This class never restarts the ticker by itself after the
+    /// last popup.
     /// </summary>
     private void Completed() {
       System.Console.WriteLine("Completed");
       System.Console.WriteLine(IsPopup);
-      if (IsPopup) {
+      if (IsPopup || MyPopupQueue.Count > 0) {
         System.Console.WriteLine(MyPopupQueue.Count);
         if (MyPopupQueue.Count > 0) {
           LoadPopupSign((Sign)MyPopupQueue.Dequeue(), true);
@@ -205,7 +206,7 @@ namespace Teltevex.Signage {
           MyTickerNews.SetVisible(false);
         }
       }
-      if (t != SignTypes.Web && MyTickerWeb.Visible) {
+      if (t != SignTypes.Web && MyTickerWeb != null && MyTickerWeb.Visible) {
         if (MyTickerWeb.InvokeRequired) {
           MyTickerWeb.Invoke(new ThreadSafe.VBool(MyTickerWeb.SetVisible), false);
         } else {
@@ -296,7 +297,7 @@ namespace Teltevex.Signage {
     }
 
     private void OnTickerTick(Object State) {
-      LoadNextTickerSign();
+      Completed();
     }
     private void OnPopupTick(Object State) {
       Completed();
@@ -449,7 +450,7 @@ namespace Teltevex.Signage {
           case SignTypes.Web:
             feed = ((WebMedia)CurrentTickerSign.GetMedia()).GetFeed();
 
-            if (String.IsNullOrEmpty(feed)) {
+            if (MyTickerWeb == null || String.IsNullOrEmpty(feed)) {
               Completed();
               return;
             }
@@ -565,7 +566,7 @@ namespace Teltevex.Signage {
           case SignTypes.Web:
             feed = ((WebMedia)CurrentTickerSign.GetMedia()).GetFeed();
 
-            if (String.IsNullOrEmpty(feed)) {
+            if (MyTickerWeb == null || String.IsNullOrEmpty(feed)) {
               PlayTickerBlank();
             } else {
               CurrentTickerViewer = MyTickerWeb;

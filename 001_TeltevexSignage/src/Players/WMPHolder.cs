@@ -64,12 +64,18 @@ namespace Teltevex.Signage.Players
 		DateTime StartPlay;
 
 		/// <summary>
-		/// Runs on a thread-pool thread every 100 ms; the type lock keeps ticks from overlapping.
+		/// Runs on a thread-pool thread every 100 ms and marshals itself onto the UI thread, where
+		/// the player is changed and Ended raised; the type lock keeps ticks from overlapping.
 		/// With Duration 30 playback ends at the first tick at or past 30 s, so up to about 100 ms
 		/// late.
 		/// </summary>
 		private void OnTick(object State)
 		{
+			if (this.InvokeRequired)
+			{
+				this.Invoke(new TimerCallback(OnTick), new object[] { State });
+				return;
+			}
 			lock (typeof(WMPHolder))
 			{
 				if (Playing)

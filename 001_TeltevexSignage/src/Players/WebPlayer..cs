@@ -119,6 +119,7 @@ namespace Teltevex.Signage.Players
             {
                 this.BrowserTimer = new System.Threading.Timer(new TimerCallback(OnTick), null, 100, 100);
             }
+            base.OnVisibleChanged(e);
         }
 
         public override void LoadTransition(System.Drawing.Bitmap NewCapture, TransitionTypes NewTransition)
