@@ -394,6 +394,16 @@ namespace Teltevex.Tests
 			Assert.Equal("London, United Kingdom: Monday,Tuesday,Wednesday", Days);
 			Assert.True(Count(B, new Rectangle(0, 0, 300, 20), C => Same(C, Color.FromArgb(255, 197, 0))) > 20);
 			Assert.True(Same(Color.Black, B.GetPixel(399, 299)));
+			// North-east lies between north (270) and east (0); a day without wind has its picture
+			// centred in a slot wider than the picture's.
+			Assert.Equal(315, typeof(WeatherViewer).GetMethod("GetWindAngle", Field).Invoke(V, new object[] { "NE" }));
+			using (Bitmap Slot = new Bitmap(300, 100))
+			using (Graphics G = Graphics.FromImage(Slot))
+			{
+				typeof(WeatherViewer).GetField("HeavyRain", Field).SetValue(V, new Bitmap(new MemoryStream(Png(10, Color.Red))));
+				typeof(WeatherViewer).GetMethod("RenderSymbol", Field).Invoke(V, new object[] { G, new Rectangle(0, 0, 300, 100), ((ArrayList)Get(V, "Days"))[1] });
+				Assert.True(Same(Color.Red, Slot.GetPixel(150, 50)));
+			}
 		}
 
 		[Theory]
@@ -434,6 +444,9 @@ namespace Teltevex.Tests
 		[InlineData(WeatherTypes.WeatherBug, "Current Conditions from Ames, IA",
 			"<img src=\"c.gif\"><b>Partly Cloudy</b><br><b>Temperature:</b>&nbsp;65&deg;F&nbsp;18&deg;C<br><b>Humidity:</b>&nbsp;35&nbsp;%<br><b>Wind Speed:</b>&nbsp;8&nbsp;mph&nbsp;SW<br>",
 			"Current Conditions|Partly Cloudy|18 °C 18 65°F 18°C| 10 |SW 8mph|35 %||{night}")]
+		[InlineData(WeatherTypes.WeatherBug, "Current Conditions from Ames, IA",
+			"<b>Fair</b><br><b>Temperature:</b>&nbsp;65&deg;F&nbsp;18&deg;C<br><b>Wind Speed:</b>&nbsp;SW&nbsp;8mph<br><b>Humidity:</b>&nbsp;35.42&nbsp;%<br>",
+			"Current Conditions|Fair|18 °C 18 65°F 18°C| 10 |SW 8mph|35.42 %||{night}")]
 		[InlineData(WeatherTypes.WeatherBug, "Forecast for Tuesday Night",
 			"<font>Mostly Cloudy and Mild. Lows around lower 60s. South west winds 5 to 10 mph.</font>",
 			"Tuesday Night|Mostly Cloudy and Mild| 20 |17 °C 17 62 °F|SW 10mph|||True")]
@@ -489,6 +502,17 @@ namespace Teltevex.Tests
 			Assert.Equal("Local News: Library,Bridge,Oldest", Stories);
 			Assert.True(Count(B, new Rectangle(0, 0, 400, 300), C => Same(C, Color.Blue)) > 100);
 			Assert.True(Same(Color.Black, B.GetPixel(399, 299)));
+			// Lines cut by break tokens stop at the height allowed, as wrapped lines do.
+			using (Bitmap T = new Bitmap(200, 300))
+			using (Graphics G = Graphics.FromImage(T))
+			{
+				bool Fitted = true;
+				string Lines = "a \n b \n c \n d \n e \n f \n g \n h \n i";
+				Assert.InRange(TextArt.MeasureAroundBox(Lines, Style.GetFont(20), G, Size.Empty, 200, true, 60, ref Fitted).Height, 1, 60);
+				Assert.False(Fitted);
+				TextArt.DrawAroundBox(Lines, Style.GetFont(20), Brushes.White, G, Point.Empty, Size.Empty, 200, true, 60);
+				Assert.Equal(0, Count(T, new Rectangle(0, 60, 200, 240), C => C.A > 0));
+			}
 		}
 
 		[Fact]
@@ -514,12 +538,17 @@ namespace Teltevex.Tests
 		[InlineData("<title>Two\nLines</title><description>&lt;p&gt;Fish &amp;amp; chips&lt;/p&gt;</description>", "Two Lines|Fish & chips|0001-01-01 00:00")]
 		[InlineData("<description>one&lt;br /&gt;two&lt;br&gt;three</description><pubDate>Tue, 02 Jan 2024 10:00:00 EST</pubDate>", "|one \n two three|2024-01-02 10:00")]
 		[InlineData("<description>first</description><content:encoded>caf&amp;#233; &amp;bull; &amp;x;</content:encoded><pubDate>soon</pubDate>", "|café · &x;|0001-01-01 00:00")]
+		[InlineData("<title>Caf&amp;#xe9;</title><description>A&amp;#x2014;B</description>", "Café|A—B|0001-01-01 00:00")]
+		[InlineData("<title>Only a title</title>", "Only a title||0001-01-01 00:00")]
 		public void NewsItemsAreReadByTheirRules(string Children, string Expected)
 		{
 			XmlDocument D = new XmlDocument();
 			D.LoadXml("<item xmlns:content=\"http://purl.org/rss/1.0/modules/content/\">" + Children + "</item>");
 			NewsStory S = new NewsStory(D.DocumentElement);
 			Assert.Equal(Expected, S.Title + "|" + S.Description + "|" + S.PubDate.ToString("yyyy-MM-dd HH:mm"));
+			// The cards draw the text and picture of every story.
+			Assert.NotNull(S.Description);
+			Assert.NotNull(S.Image);
 		}
 
 		#endregion

@@ -76,6 +76,12 @@ namespace Teltevex.Signage.News
                         break;
                 }
             }
+            // An item without a description still gets the fallback picture and an empty text,
+            // which the viewer's cards draw.
+            if (Description == null)
+            {
+                Description = ParseDesc("");
+            }
         }
 
         public Bitmap Image
@@ -266,11 +272,12 @@ namespace Teltevex.Signage.News
                             Out.Append('—');
                             break;
                         default:
-                            // A numeric entity needs at least one character between "&#" and ";".
+                            // A numeric entity needs at least one character between "&#" and ";";
+                            // after "&#x" the digits are hexadecimal, so "&#xE9;" is "&#233;".
                             // The value is cast to char, so only its low 16 bits are kept.
                             if (Temp.Length > 3 && Temp[1] == '#')
                             {
-                                int z = Tools.ToInt(Temp.Substring(2, Temp.Length - 3));
+                                int z = Char.ToLower(Temp[2]) == 'x' ? Convert.ToInt32(Temp.Substring(3, Temp.Length - 4), 16) : Tools.ToInt(Temp.Substring(2, Temp.Length - 3));
                                 Out.Append(((char)z).ToString());
                             }
                             else

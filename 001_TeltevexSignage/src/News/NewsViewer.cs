@@ -40,6 +40,7 @@ namespace Teltevex.Signage.News
         private int MyDuration = 0;
 
         private Brush DateBrush = new SolidBrush(Color.FromArgb(0, 204, 204));
+        private Brush TitleBrush = new SolidBrush(Color.FromArgb(255, 197, 0));
 
         private bool MyTrans = false;
         private DateTime MyStart;
@@ -441,8 +442,8 @@ namespace Teltevex.Signage.News
             }
             else
             {
-                Art.DrawTextInBox(e.Graphics, Title, Width * 0.08f, new SolidBrush(Color.FromArgb(255, 197, 0)), new Rectangle(Style.DefaultMargin, 2, (int)(Width * 0.75) - Style.DefaultMargin * 2, (int)(Height * 0.05f)));
-                Art.DrawTextInMiddle(e.Graphics, Hostname, Width * 0.08f, new SolidBrush(Color.FromArgb(0, 204, 204)), new Rectangle((int)(Width * 0.75), 2, (int)(Width * 0.25) - Style.DefaultMargin * 2, (int)(Height * 0.05f)));
+                Art.DrawTextInBox(e.Graphics, Title, Width * 0.08f, TitleBrush, new Rectangle(Style.DefaultMargin, 2, (int)(Width * 0.75) - Style.DefaultMargin * 2, (int)(Height * 0.05f)));
+                Art.DrawTextInMiddle(e.Graphics, Hostname, Width * 0.08f, DateBrush, new Rectangle((int)(Width * 0.75), 2, (int)(Width * 0.25) - Style.DefaultMargin * 2, (int)(Height * 0.05f)));
             }
 
             for (int r = 0; r < Rows; r++)
@@ -467,7 +468,10 @@ namespace Teltevex.Signage.News
                         // An angle of 90 runs the gradient from top to bottom. The brush rectangle
                         // is one pixel larger than the card on every side so the gradient covers
                         // the card's edges.
-                        Art.FillRoundRectangle(e.Graphics, new LinearGradientBrush(new Rectangle(R.Left - 1, R.Top - 1, R.Width + 2, R.Height + 2), Art.Adjust(MyBackColor, -70), Art.Adjust(MyBackColor, -16), 90.0f), R, 0.1f);
+                        using (Brush CardBrush = new LinearGradientBrush(new Rectangle(R.Left - 1, R.Top - 1, R.Width + 2, R.Height + 2), Art.Adjust(MyBackColor, -70), Art.Adjust(MyBackColor, -16), 90.0f))
+                        {
+                            Art.FillRoundRectangle(e.Graphics, CardBrush, R, 0.1f);
+                        }
 
                         Rectangle TitleArea;
 
@@ -583,13 +587,13 @@ namespace Teltevex.Signage.News
             {
                 ImageWidth = (int)(Width * 0.16);
 
-                Art.DrawTextInBox(Canvas, Title, HighHeight * 0.75f, new SolidBrush(Color.FromArgb(255, 197, 0)), new Rectangle(Pos, 0, Used, HighHeight));
-                Art.DrawTextInMiddle(Canvas, Hostname, HighHeight * 0.60f, new SolidBrush(Color.FromArgb(0, 204, 204)), new Rectangle(Pos + Used, 0, Width - Used, HighHeight));
+                Art.DrawTextInBox(Canvas, Title, HighHeight * 0.75f, TitleBrush, new Rectangle(Pos, 0, Used, HighHeight));
+                Art.DrawTextInMiddle(Canvas, Hostname, HighHeight * 0.60f, DateBrush, new Rectangle(Pos + Used, 0, Width - Used, HighHeight));
             }
             else
             {
-                Art.DrawTextInBox(Canvas, Title, Height * 0.6f, new SolidBrush(Color.FromArgb(255, 197, 0)), new Rectangle(Pos, 0, ModeWidth, (int)(Height * 0.6)));
-                Art.DrawTextInMiddle(Canvas, Hostname, Height * 0.4f, new SolidBrush(Color.FromArgb(0, 204, 204)), new Rectangle(Pos, (int)(Height * 0.6), ModeWidth, (int)(Height * 0.4)));
+                Art.DrawTextInBox(Canvas, Title, Height * 0.6f, TitleBrush, new Rectangle(Pos, 0, ModeWidth, (int)(Height * 0.6)));
+                Art.DrawTextInMiddle(Canvas, Hostname, Height * 0.4f, DateBrush, new Rectangle(Pos, (int)(Height * 0.6), ModeWidth, (int)(Height * 0.4)));
 
 
             }
@@ -601,7 +605,10 @@ namespace Teltevex.Signage.News
                 R = new Rectangle(Pos + Available, HighHeight, Width - 1 - Available, Height - 1 - HighHeight);
             }
 
-            Art.FillRoundRectangle(Canvas, new LinearGradientBrush(new Rectangle(R.Left - 1, R.Top - 1, R.Width + 2, R.Height + 2), Art.Adjust(MyBackColor, -70), Art.Adjust(MyBackColor, -16), 180.0f), R, 0.1f);
+            using (Brush CardBrush = new LinearGradientBrush(new Rectangle(R.Left - 1, R.Top - 1, R.Width + 2, R.Height + 2), Art.Adjust(MyBackColor, -70), Art.Adjust(MyBackColor, -16), 180.0f))
+            {
+                Art.FillRoundRectangle(Canvas, CardBrush, R, 0.1f);
+            }
 
 
             // Inside the card, the left ModeWidth holds the story title (top three quarters) and

@@ -47,6 +47,9 @@ namespace Teltevex.Signage.News
 
 				{
 					Y+=LineHeight;
+					// A break token also ends the text where another row would not fit.
+					if (Y+2>MaxHeight-MaxHeightInRow)
+						return new Size(MaxWidth, Y);
 					if (Y>BoxSize.Height)
 
 					{
@@ -161,6 +164,11 @@ namespace Teltevex.Signage.News
 
 				{
 					Y+=LineHeight;
+					if (Y+2>MaxHeight-MaxHeightInRow)
+					{
+						Canvas.DrawString("...", F, B, Location.X+X, Location.Y+Y-LineHeight, Teltevex.Client.GUI.Art.SFormat);
+						return;
+					}
 					if (Y>BoxSize.Height)
 
 					{

@@ -370,10 +370,19 @@ namespace Teltevex.Signage.Weather
 													break;
 												case "Wind Speed":
 													MyVal = Comment.Split(' ');
-													// Expects at least three space-separated parts, with
-													// the speed first and the direction third.
-													WindDirection = MyVal[2].Trim();
-													WindSpeed = MyVal[0].Trim() + "mph";
+													// The feed gives the direction, then the speed, as in
+													// "SW 8mph". Three parts give the speed first and the
+													// direction third, as in "8 mph SW".
+													if (MyVal.Length == 2)
+													{
+														WindDirection = MyVal[0].Trim();
+														WindSpeed = MyVal[1].Trim();
+													}
+													else
+													{
+														WindDirection = MyVal[2].Trim();
+														WindSpeed = MyVal[0].Trim() + "mph";
+													}
 													break;
 											}
 										}

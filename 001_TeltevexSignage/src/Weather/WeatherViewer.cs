@@ -52,6 +52,8 @@ namespace Teltevex.Signage.Weather
     Color ColdWarmWarmBack;
     Color WarmWarmHotBack;
     Color WarmHotHotBack;
+    Brush TitleBrush = new SolidBrush(Color.FromArgb(255, 197, 0));
+    Brush SubTitleBrush = new SolidBrush(Color.FromArgb(0, 204, 204));
     
     /// <summary>
     /// This stays null until a feed has loaded.
@@ -474,8 +476,8 @@ namespace Teltevex.Signage.Weather
         }
         else
         {
-          Art.DrawTextInBox(e.Graphics, Title, Width * 0.08f, new SolidBrush(Color.FromArgb(255, 197, 0)), new Rectangle(Style.DefaultMargin, 2, (int)(Width * 0.75f) - Style.DefaultMargin * 2, (int)(Height * 0.05f)));
-          Art.DrawTextInMiddle(e.Graphics, SubTitle, Width * 0.08f, new SolidBrush(Color.FromArgb(0, 204, 204)), new Rectangle((int)(Width * 0.75f), 2, (int)(Width * 0.25f) - Style.DefaultMargin * 2, (int)(Height * 0.05f)));
+          Art.DrawTextInBox(e.Graphics, Title, Width * 0.08f, TitleBrush, new Rectangle(Style.DefaultMargin, 2, (int)(Width * 0.75f) - Style.DefaultMargin * 2, (int)(Height * 0.05f)));
+          Art.DrawTextInMiddle(e.Graphics, SubTitle, Width * 0.08f, SubTitleBrush, new Rectangle((int)(Width * 0.75f), 2, (int)(Width * 0.25f) - Style.DefaultMargin * 2, (int)(Height * 0.05f)));
         }
 
         //Draw Days
@@ -568,6 +570,7 @@ namespace Teltevex.Signage.Weather
 
       GraphicsPath gp = Art.GetSymbols(Symbols.West, new RectangleF(Box.Left + (int)(Box.Width * 0.42), Box.Top + (int)(Box.Height * 0.2), (int)(Box.Width * 0.18), (int)(Box.Height * 0.6)));
       Canvas.FillPath(Brushes.Black, gp);
+      gp.Dispose();
     }
 
     private void RenderLowDay(Graphics Canvas, WeatherDay Day, int Pos)
@@ -582,8 +585,8 @@ namespace Teltevex.Signage.Weather
       if (MyWeatherType == WeatherTypes.WXBug)
         SubTitle = "From WXBug.net";
 
-      Art.DrawTextInBox(Canvas, Title, Height * 0.6f, new SolidBrush(Color.FromArgb(255, 197, 0)), new Rectangle(Pos, 0, SideWidth, (int)(Height * 0.6)));
-      Art.DrawTextInMiddle(Canvas, SubTitle, Height * 0.4f, new SolidBrush(Color.FromArgb(0, 204, 204)), new Rectangle(Pos, (int)(Height * 0.6), SideWidth, (int)(Height * 0.4)));
+      Art.DrawTextInBox(Canvas, Title, Height * 0.6f, TitleBrush, new Rectangle(Pos, 0, SideWidth, (int)(Height * 0.6)));
+      Art.DrawTextInMiddle(Canvas, SubTitle, Height * 0.4f, SubTitleBrush, new Rectangle(Pos, (int)(Height * 0.6), SideWidth, (int)(Height * 0.4)));
 
       //SideWidth
       Rectangle BackPos = new Rectangle(Pos + SideWidth + 3, 0, Width - SideWidth - 6, Height - 1);
@@ -611,7 +614,7 @@ namespace Teltevex.Signage.Weather
         case "e": USAngle = 0; break;
         case "w": USAngle = 180; break;
         case "nw": USAngle = 225; break;
-        case "ne": USAngle = 215; break;
+        case "ne": USAngle = 315; break;
         case "sw": USAngle = 135; break;
         case "se": USAngle = 45; break;
         case "nnw": USAngle = 248; break;
@@ -775,6 +778,7 @@ namespace Teltevex.Signage.Weather
       // The path holds two ellipses, and the default alternate fill paints only the ring between
       // them.
       Canvas.FillPath(Brushes.Black, gp);
+      gp.Dispose();
 
       float draw_x = Bounds.Left + Bounds.Width / 2f;
       float draw_y = Bounds.Top + Bounds.Height / 2f;
@@ -805,9 +809,13 @@ namespace Teltevex.Signage.Weather
       // The hour hand uses whole hours only, so 6:45 points at 6.
       Canvas.DrawLine(p, draw_x, draw_y, draw_x + draw_rx * 0.9f * (float)Math.Cos((Time.Minutes - 15) * 6 * deg2rad), draw_y + draw_ry * 0.9f * (float)Math.Sin((Time.Minutes - 15) * 6 * deg2rad));
       Canvas.DrawLine(p, draw_x, draw_y, draw_x + draw_rx * 0.7f * (float)Math.Cos((Time.Hours - 3) * 30 * deg2rad), draw_y + draw_ry * 0.7f * (float)Math.Sin((Time.Hours - 3) * 30 * deg2rad));
+      p.Dispose();
 
       Canvas.FillEllipse(Art.ShadowBrush, draw_x - Inner + 2, draw_y - Inner + 2, Inner + Inner, Inner + Inner);
-      Canvas.FillEllipse(new SolidBrush(BackColor), draw_x - Inner, draw_y - Inner, Inner + Inner, Inner + Inner);
+      using (Brush Centre = new SolidBrush(BackColor))
+      {
+        Canvas.FillEllipse(Centre, draw_x - Inner, draw_y - Inner, Inner + Inner, Inner + Inner);
+      }
     }
 
     #endregion
@@ -845,11 +853,17 @@ namespace Teltevex.Signage.Weather
       // Ticker cards shade horizontally (180), and full cards shade vertically (90).
       if (Low)
       {
-        Art.FillRoundRectangle(Canvas, new LinearGradientBrush(new Rectangle(Box.Left - 1, Box.Top - 1, Box.Width + 2, Box.Height + 2), Art.Adjust(MyColor, -70), Art.Adjust(MyColor, -16), 180), Box, 0.1f);
+        using (Brush CardBrush = new LinearGradientBrush(new Rectangle(Box.Left - 1, Box.Top - 1, Box.Width + 2, Box.Height + 2), Art.Adjust(MyColor, -70), Art.Adjust(MyColor, -16), 180))
+        {
+          Art.FillRoundRectangle(Canvas, CardBrush, Box, 0.1f);
+        }
       }
       else
       {
-        Art.FillRoundRectangle(Canvas, new LinearGradientBrush(new Rectangle(Box.Left - 1, Box.Top - 1, Box.Width + 2, Box.Height + 2), Art.Adjust(MyColor, -70), Art.Adjust(MyColor, -16), 90), Box, 0.1f);
+        using (Brush CardBrush = new LinearGradientBrush(new Rectangle(Box.Left - 1, Box.Top - 1, Box.Width + 2, Box.Height + 2), Art.Adjust(MyColor, -70), Art.Adjust(MyColor, -16), 90))
+        {
+          Art.FillRoundRectangle(Canvas, CardBrush, Box, 0.1f);
+        }
       }
 
       // Returned so the clock centres in RenderSunlight match the card colour.
@@ -891,7 +905,7 @@ namespace Teltevex.Signage.Weather
       Bitmap Symbol = GetSymbol(Day.Overview, Day.IsNight);
       Rectangle SymBox = new Rectangle(Box.Left, Box.Top, (int)Math.Min(Box.Height * 1.5, Box.Width), Box.Height);
       if (Day.WindDirection == null)
-        SymBox.X += (SymBox.Width - Box.Width) / 2;
+        SymBox.X += (Box.Width - SymBox.Width) / 2;
 
       if (Symbol != null)
       {
@@ -937,6 +951,8 @@ namespace Teltevex.Signage.Weather
         // it.
         Canvas.DrawLine(S, WindBox.Left + WindBox.Width / 2 - WCX + 2, WindBox.Top + WindBox.Height / 2 - WCY + 2, WindBox.Left + WindBox.Width / 2 + WCX + 2, WindBox.Top + WindBox.Height / 2 + WCY + 2);
         Canvas.DrawLine(P, WindBox.Left + WindBox.Width / 2 - WCX, WindBox.Top + WindBox.Height / 2 - WCY, WindBox.Left + WindBox.Width / 2 + WCX, WindBox.Top + WindBox.Height / 2 + WCY);
+        P.Dispose();
+        S.Dispose();
       }
     }
 
