@@ -538,9 +538,9 @@ namespace Teltevex.Signage.News
                         bool AnyTruncated = false;
 
                         // Each pass measures at the current size and then shrinks the size by 10%.
-                        // The loop ends on the first measurement that reports truncation, or once
-                        // the size is 12 or less. F keeps the font of the last measurement, not
-                        // the shrunk Size.
+                        // AnyTruncated receives MeasureAroundBox's Fitted, so the loop ends on the
+                        // first measurement where the text fits, or once the size is 12 or less. F
+                        // keeps the font of the last measurement, not the shrunk Size.
                         do
                         {
                             F = Style.GetFont(Size);
