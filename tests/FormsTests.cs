@@ -346,7 +346,7 @@ namespace Teltevex.Tests
 		[Fact]
 		public void ZipCheckPassesOutsideAZip()
 		{
-			Assert.True(ZipChecker.C(SystemIcons.Application));
+			Assert.True(ZipChecker.Check(SystemIcons.Application));
 			Assert.Null(Shown);
 		}
 

@@ -93,7 +93,7 @@ namespace Teltevex.Signage
             );
             Icon Ico = new Icon(typeof(SignageForm), "SignageIcon.ico");
             // When this returns false, the app quits without showing any form.
-            if(ZipChecker.C(Ico) == false)
+            if(ZipChecker.Check(Ico) == false)
             {
                 Teltevex.Client.GUI.Utilities.Power.QuitToDesktop();
             }

@@ -16,7 +16,7 @@ namespace Teltevex.Client.GUI.Zip
 		/// <summary>
 		/// False, after telling the user to extract the files first, when run from inside a zip archive; else true.
 		/// </summary>
-		public static bool C(Icon NewIcon)
+		public static bool Check(Icon NewIcon)
 		{
 			Assembly Entry = Assembly.GetEntryAssembly();
 			string Program = Entry != null ? Entry.Location : Application.ExecutablePath;
