@@ -221,7 +221,7 @@ namespace Teltevex.SignageEditor
 				ITreeNode Node=this.LoadPlaylistSource(S,N);
 				if(Node!=null)
 				{
-					this.Nodes.Add((TreeNode)Node);
+					this.Nodes.Add(Node);
 					return;
 				}
 			}
@@ -279,7 +279,7 @@ namespace Teltevex.SignageEditor
 					ITreeNode SN=this.LoadSign(N2);
 					if(SN!=null)
 					{
-						((TreeNode)N).Nodes.Add((TreeNode)SN);
+						N.Nodes.Add(SN);
 					}
 					N2=N2.NextSibling;
 				}
@@ -287,8 +287,8 @@ namespace Teltevex.SignageEditor
 				// expanded.
 				if(this.SelectedNode==null)
 				{
-					this.SelectedNode=(TreeNode)N;
-					((TreeNode)N).Expand();
+					this.SelectedNode=N;
+					N.Expand();
 				}
 			}
 			catch{N=null;}
@@ -552,10 +552,10 @@ namespace Teltevex.SignageEditor
 					if(!Cancel)
 					{
 						ITreeNode P=this.LoadPlaylistSource(Source,Name);
-						((TreeNode)P).Text=Name;
+						P.Text=Name;
 						if(P!=null)
 						{
-							((TreeNode)P).Expand();
+							P.Expand();
 							int Index=this.Nodes.Count;
 							// "Yes" removes the node with the same name and puts the pasted one at
 							// its position instead of at the end.
@@ -570,8 +570,8 @@ namespace Teltevex.SignageEditor
 									}
 								}
 							}
-							this.Nodes.Insert(Index,(TreeNode)P);
-							SelectedNode=(TreeNode)P;
+							this.Nodes.Insert(Index,P);
+							SelectedNode=P;
 							if(OnEditPlaylist!=null)
 							{
 								OnEditPlaylist(P);
@@ -627,7 +627,7 @@ namespace Teltevex.SignageEditor
 							ITreeNode SN=this.LoadSign(D.DocumentElement);
 							if(SN!=null)
 							{
-								((TreeNode)SN).Text=Name;
+								SN.Text=Name;
 								Playlist.Expand();
 								int Index=Playlist.Nodes.Count;
 								if(Replace)
@@ -641,8 +641,8 @@ namespace Teltevex.SignageEditor
 										}
 									}
 								}
-								Playlist.Nodes.Insert(Index,(TreeNode)SN);
-								SelectedNode=(TreeNode)SN;
+								Playlist.Nodes.Insert(Index,SN);
+								SelectedNode=SN;
 								if(OnEditSign!=null)
 								{
 									OnEditSign(SN);
@@ -720,8 +720,8 @@ namespace Teltevex.SignageEditor
 		private void AddPlaylist()
 		{
 			ITreeNode PN=new PlaylistNode(this.GetNewName("Playlist",this.Nodes));
-			this.Nodes.Add((TreeNode)PN);
-			SelectedNode=(TreeNode)PN;
+			this.Nodes.Add(PN);
+			SelectedNode=PN;
 			this.Saved=false;
 			if(OnEditPlaylist!=null)
 			{
@@ -740,8 +740,8 @@ namespace Teltevex.SignageEditor
 				P=P.Parent;
 			}
 			ITreeNode SN=new SignNode(this.GetNewName("Sign",P.Nodes));
-			P.Nodes.Add((TreeNode)SN);
-			SelectedNode=(TreeNode)SN;
+			P.Nodes.Add(SN);
+			SelectedNode=SN;
 			this.Saved=false;
 			if(OnEditSign!=null)
 			{
