@@ -94,15 +94,15 @@ namespace Teltevex.SignageEditor
 			e.Graphics.FillRectangle(SystemBrushes.Control, 0, 0, Width, BarHeight);
 			e.Graphics.DrawLine(SystemPens.ControlDark, 0, BarHeight, Width, BarHeight);
 
-			int a = BarHeight / 2;
+			int BarMiddle = BarHeight / 2;
 			// Centres the 24-pixel icon vertically: 20 - 12 = 8.
-			e.Graphics.DrawImage((Image)Icons.Get(Tico.Picture), 0, a - 12, 24, 24);
-			e.Graphics.DrawString(Text, Art.TitleFont, SystemBrushes.WindowText, 25, a - 9);
+			e.Graphics.DrawImage(Icons.Get(Tico.Picture), 0, BarMiddle - 12, 24, 24);
+			e.Graphics.DrawString(Text, Art.TitleFont, SystemBrushes.WindowText, 25, BarMiddle - 9);
 
 			e.Graphics.FillRectangle(SystemBrushes.ControlLightLight, Width - 76, 10, 42, 19);
 			e.Graphics.DrawRectangle(SystemPens.ControlDark, Width - 76, 10, 42, 19);
 			// x = Width - 55 is the middle of the 42-pixel box that starts at Width - 76.
-			e.Graphics.DrawString(MyViewer.Zoom + "%", Art.TitleFont, SystemBrushes.WindowText, Width - 55, a - 7, Art.SCFormat);
+			e.Graphics.DrawString(MyViewer.Zoom + "%", Art.TitleFont, SystemBrushes.WindowText, Width - 55, BarMiddle - 7, Art.SCFormat);
 		}
 
 
