@@ -268,7 +268,7 @@ namespace Teltevex.SignageEditor {
 			Tools.Save(MediaFolder.Directory + Filename, XML.ToString());
 
 			// If a node with this name already exists, it is reused rather than added twice.
-			ITreeNode N = this.AddXml(Filename);
+			this.AddXml(Filename);
 
 			// Parses the same string that was saved, so the handler sees exactly what is on disk.
 			XmlDocument XMLDoc = new XmlDocument();
@@ -325,7 +325,7 @@ namespace Teltevex.SignageEditor {
 			XML.Append("</NewsMedia>\r\n");
 			Tools.Save(MediaFolder.Directory + Filename, XML.ToString());
 
-			ITreeNode N = this.AddXml(Filename);
+			this.AddXml(Filename);
 
 			XmlDocument XMLDoc = new XmlDocument();
 			XMLDoc.LoadXml(XML.ToString());
@@ -401,7 +401,7 @@ namespace Teltevex.SignageEditor {
 			XML.Append("</WeatherMedia>\r\n");
 			Tools.Save(MediaFolder.Directory + Filename, XML.ToString());
 
-			ITreeNode N = this.AddXml(Filename);
+			this.AddXml(Filename);
 
 			XmlDocument XMLDoc = new XmlDocument();
 			XMLDoc.LoadXml(XML.ToString());
@@ -471,11 +471,11 @@ namespace Teltevex.SignageEditor {
 				case "Copy": {
 						if(this.SelectedNode != null) {
 							string Filename = MediaFolder.Directory + this.SelectedNode.Text;
-							StringCollection s = new StringCollection();
-							s.Add(Filename);
-							DataObject n = new DataObject();
-							n.SetFileDropList(s);
-							Clipboard.SetDataObject(n);
+							StringCollection Files = new StringCollection();
+							Files.Add(Filename);
+							DataObject Data = new DataObject();
+							Data.SetFileDropList(Files);
+							Clipboard.SetDataObject(Data);
 						}
 					}
 					break;
@@ -559,8 +559,7 @@ namespace Teltevex.SignageEditor {
 			Dialog.Multiselect = true;
 			if(Dialog.ShowDialog() == DialogResult.OK) {
 				for(int i = 0; i < Dialog.FileNames.Length; i++) {
-					string Filename = Dialog.FileNames[i];
-					this.AddMedia(Filename);
+					this.AddMedia(Dialog.FileNames[i]);
 				}
 			}
 		}
