@@ -47,11 +47,11 @@ namespace Teltevex.SignageEditor
 
 
 		// renamed
-		private void MediaTree_RenameMedia(string Value, string Value2)
+		private void MediaTree_RenameMedia(string OldName, string NewName)
 		{
 			// The match is an exact, case-sensitive string comparison, so the sign follows its
 			// file only when the names agree character for character.
-			if (Media == Value) Media = Value2;
+			if (Media == OldName) Media = NewName;
 		}
 
 
