@@ -96,12 +96,12 @@ namespace Teltevex.Signage
 			ContextMenu.MenuItems.Add(new MenuItemPlus("License", Tico.License, new EventHandler(OnMenuPress)));
 			ContextMenu.MenuItems.Add(new MenuItemPlus("About", Tico.About, new EventHandler(OnMenuPress), Shortcut.CtrlI, "Ctrl+I"));
 			ContextMenu.MenuItems.Add(new MenuItemPlus("TELTEVEX.com", Tico.Web, new EventHandler(OnMenuPress)));
-			MenuItem Ups = new MenuItemPlus("Updates", Tico.Update);
-			ContextMenu.MenuItems.Add(Ups);
+			MenuItem Updates = new MenuItemPlus("Updates", Tico.Update);
+			ContextMenu.MenuItems.Add(Updates);
 			AutoUpdate = new MenuItemPlus("Auto Update", Tico.AutoUpdate, new EventHandler(OnMenuPress), Shortcut.CtrlShiftW, "Ctrl+Shift+W");
 			AutoUpdate.Checked = AppSettings.AutoUpdate;
-			Ups.MenuItems.Add(AutoUpdate);
-			Ups.MenuItems.Add(new MenuItemPlus("Check For Updates", Tico.Web, new EventHandler(OnMenuPress), Shortcut.CtrlW, "Ctrl+W"));
+			Updates.MenuItems.Add(AutoUpdate);
+			Updates.MenuItems.Add(new MenuItemPlus("Check For Updates", Tico.Web, new EventHandler(OnMenuPress), Shortcut.CtrlW, "Ctrl+W"));
 
 			ContextMenu.MenuItems.Add(new MenuItemPlus("Help", Tico.Help, new EventHandler(OnMenuPress), Shortcut.F1, "F1"));
 			ContextMenu.MenuItems.Add(new MenuItemPlus("Quit", Tico.Quit, new EventHandler(OnMenuPress), Shortcut.CtrlQ, "Ctrl+Q"));
@@ -437,12 +437,12 @@ namespace Teltevex.Signage
 						{
 							NewScreen = 1;
 						}
-						Display[] Eh = Display.GetAllDisplays();
-						if (NewScreen > Eh.Length)
+						Display[] Displays = Display.GetAllDisplays();
+						if (NewScreen > Displays.Length)
 						{
-							NewScreen = Eh.Length;
+							NewScreen = Displays.Length;
 						}
-						this.Bounds = Eh[NewScreen - 1].Bounds;
+						this.Bounds = Displays[NewScreen - 1].Bounds;
 					}
 					catch
 					{ }
