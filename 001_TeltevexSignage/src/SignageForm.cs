@@ -982,9 +982,9 @@ namespace Teltevex.Signage
 		protected override void OnResize(EventArgs e)
 		{
 			// Get Bars.
-			int InfoQ = 0;
-			int TickerQ = 0;
-			Rectangle Current = GetMainBounds(ref InfoQ, ref TickerQ);
+			int InfoSize = 0;
+			int TickerSize = 0;
+			Rectangle Current = GetMainBounds(ref InfoSize, ref TickerSize);
 
 			// Figure out the size.
 			if (ShowInfoBar != InfoBarPostions.None)
@@ -993,11 +993,11 @@ namespace Teltevex.Signage
 				{
 					// The info bar takes the main area's top and height, so it sits beside a fixed
 					// ticker bar rather than under it.
-					MyInfoBar.Bounds = new Rectangle(0, Current.Top, InfoQ, Current.Height);
+					MyInfoBar.Bounds = new Rectangle(0, Current.Top, InfoSize, Current.Height);
 				}
 				else
 				{
-					MyInfoBar.Bounds = new Rectangle(Width - InfoQ, Current.Top, InfoQ, Current.Height);
+					MyInfoBar.Bounds = new Rectangle(Width - InfoSize, Current.Top, InfoSize, Current.Height);
 				}
 			}
 
@@ -1005,11 +1005,11 @@ namespace Teltevex.Signage
 			{
 				if (ShowTickerBar == TickerBarPostions.Top || ShowTickerBar == TickerBarPostions.PopupTop)
 				{
-					MyTickerBar.Bounds = new Rectangle(0, 0, Width, TickerQ);
+					MyTickerBar.Bounds = new Rectangle(0, 0, Width, TickerSize);
 				}
 				else
 				{
-					MyTickerBar.Bounds = new Rectangle(0, Height - TickerQ, Width, TickerQ);
+					MyTickerBar.Bounds = new Rectangle(0, Height - TickerSize, Width, TickerSize);
 				}
 			}
 
@@ -1069,7 +1069,7 @@ namespace Teltevex.Signage
 		{
 		}
 
-		private Rectangle GetMainBounds(ref int InfoQ, ref int TickerQ)
+		private Rectangle GetMainBounds(ref int InfoSize, ref int TickerSize)
 		{
 			Rectangle Main = new Rectangle(0, 0, Width, Height);
 
@@ -1083,8 +1083,8 @@ namespace Teltevex.Signage
 			}
 			// Bar sizes are percentages of the form: 25% of 1920 gives a 480 px info bar, 10% of
 			// 1080 gives a 108 px ticker. TickerBarWidth is a percentage of the height.
-			InfoQ = (int)(Width * (((float)InfoWidth) / 100));
-			TickerQ = (int)(Height * (((float)TickerHeight) / 100));
+			InfoSize = (int)(Width * (((float)InfoWidth) / 100));
+			TickerSize = (int)(Height * (((float)TickerHeight) / 100));
 
 			int Margin = Style.DefaultMargin;
 
@@ -1093,20 +1093,20 @@ namespace Teltevex.Signage
 			{
 				// Only fixed bars shrink the main area; popup positions lie over it.
 				case InfoBarPostions.Left:
-					Main = new Rectangle(InfoQ, 0, Width - InfoQ, Height);
+					Main = new Rectangle(InfoSize, 0, Width - InfoSize, Height);
 					break;
 				case InfoBarPostions.Right:
-					Main = new Rectangle(0, 0, Width - InfoQ, Height);
+					Main = new Rectangle(0, 0, Width - InfoSize, Height);
 					break;
 			}
 
 			switch (ShowTickerBar)
 			{
 				case TickerBarPostions.Top:
-					Main = new Rectangle(Main.Left, TickerQ, Main.Width, Main.Height - TickerQ);
+					Main = new Rectangle(Main.Left, TickerSize, Main.Width, Main.Height - TickerSize);
 					break;
 				case TickerBarPostions.Bottom:
-					Main = new Rectangle(Main.Left, 0, Main.Width, Main.Height - TickerQ);
+					Main = new Rectangle(Main.Left, 0, Main.Width, Main.Height - TickerSize);
 					break;
 			}
 			return Main;
@@ -1114,9 +1114,9 @@ namespace Teltevex.Signage
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			// Get Bars.
-			int InfoQ = 0;
-			int TickerQ = 0;
-			Rectangle Current = GetMainBounds(ref InfoQ, ref TickerQ);
+			int InfoSize = 0;
+			int TickerSize = 0;
+			Rectangle Current = GetMainBounds(ref InfoSize, ref TickerSize);
 
 			// The clip keeps the captured frame, which is drawn at full form size, off the bar
 			// areas.
