@@ -23,17 +23,17 @@ namespace Teltevex.Signage.Players
         {
             add
             {
-                cb += value;
+                MyEnded += value;
             }
             remove
             {
-                cb -= value;
+                MyEnded -= value;
             }
         }
 
         private string MyFilename = null;
         private int Duration = 0;
-        private EventHandler cb;
+        private EventHandler MyEnded;
         private System.Threading.Timer BrowserTimer;
         private DateTime StartPlay;
 
@@ -80,9 +80,9 @@ namespace Teltevex.Signage.Players
                             this.BrowserTimer.Dispose();
                             this.BrowserTimer = null;
                         }
-                        if (cb != null)
+                        if (MyEnded != null)
                         {
-                            cb(this,null);
+                            MyEnded(this,null);
                         }
                     }
                 }
@@ -94,9 +94,9 @@ namespace Teltevex.Signage.Players
                         this.BrowserTimer.Dispose();
                         this.BrowserTimer = null;
                     }
-                    if (cb != null)
+                    if (MyEnded != null)
                     {
-                        cb(this,null);
+                        MyEnded(this,null);
                     }
                 }
             }
@@ -141,9 +141,9 @@ namespace Teltevex.Signage.Players
             catch
             {
                 SignageClient.AddError("Browser","Page failed to load '" + System.IO.Path.GetFileName(Filename)+"'.",true);
-                if (cb != null)
+                if (MyEnded != null)
                 {
-                    cb(this,null);
+                    MyEnded(this,null);
                 }
             }
         }
