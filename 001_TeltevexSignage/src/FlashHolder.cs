@@ -177,7 +177,7 @@ namespace Teltevex.Signage
                             }
                             else
                             {
-                                if (((int)MyFlash.FlashProperty_FrameNum) >= (int)(MyFlash.FlashProperty_TotalFrames - 3))
+                                if (MyFlash.FlashProperty_FrameNum >= MyFlash.FlashProperty_TotalFrames - 3)
                                 {
                                     MyFlash.FlashMethod_Stop();
                                     this.Playing = false;
