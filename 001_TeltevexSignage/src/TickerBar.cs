@@ -607,12 +607,12 @@ namespace Teltevex.Signage {
       int margin = Style.DefaultMargin / 2;
 
       int ClockWidth = (int)(r.Width * 0.12 - (margin * 1.5));
-      Rectangle TickerControl = new Rectangle(r.Width - margin - ClockWidth, r.Top + margin / 2, ClockWidth, r.Height - margin);
+      Rectangle ClockControl = new Rectangle(r.Width - margin - ClockWidth, r.Top + margin / 2, ClockWidth, r.Height - margin);
 
       if (InvokeRequired) {
-        Invoke(new SC.GUI.ThreadSafe.VRec(Invalidate), TickerControl);
+        Invoke(new SC.GUI.ThreadSafe.VRec(Invalidate), ClockControl);
       } else {
-        Invalidate(TickerControl);
+        Invalidate(ClockControl);
       }
     }
     /// <summary>
