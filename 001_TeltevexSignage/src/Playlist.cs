@@ -193,15 +193,13 @@ namespace Teltevex.Signage
 				{
 					if (MySigns.Count>0)
 					{
-						Signs.Sign S=((Signs.Sign)MySigns[0]);
-						return S.Name;
+						return ((Signs.Sign)MySigns[0]).Name;
 					}
 
 				}
 				else
 				{
-					Signs.Sign S=((Signs.Sign)MySigns[CurrentSign]);
-					return S.Name;
+					return ((Signs.Sign)MySigns[CurrentSign]).Name;
 				}
 			}
 			return null;
@@ -520,8 +518,7 @@ namespace Teltevex.Signage
 		public void Load(string Filename)
 		{
 			XmlDocument Document=new XmlDocument();
-			string fileContent = Tools.Load(Filename);
-			Document.LoadXml(fileContent);
+			Document.LoadXml(Tools.Load(Filename));
 			MyName=Document.DocumentElement.Attributes["name"].Value;
 			if (Document.DocumentElement.Attributes["screen"]!=null)
 				MyScreen=Document.DocumentElement.Attributes["screen"].Value;

@@ -266,8 +266,7 @@ namespace Teltevex.Signage
                 // local folder.
                 if (AppSettings.AllowCopyLocal && !IsLocal(MyFeedCacheFolder))
                 {
-                    string strTemp = Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "Teltevex", AppSettings.AppName, "FeedCache") + Path.DirectorySeparatorChar;
-                    MyFeedCacheFolder =  strTemp;
+                    MyFeedCacheFolder = Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "Teltevex", AppSettings.AppName, "FeedCache") + Path.DirectorySeparatorChar;
                 }
                 if (!Directory.Exists(MyFeedCacheFolder))
                 {
