@@ -178,76 +178,76 @@ namespace Teltevex.Signage
         }
         public void HideInfoControls()
         {
-            Signs.SignTypes SelectedSign = SignTypes.None;
+            Signs.SignTypes SelectedType = SignTypes.None;
             if (CurrentInfoSign != null)
-                SelectedSign = CurrentInfoSign.SignType;
+                SelectedType = CurrentInfoSign.SignType;
             // MediaStream and WMVideo both play in the Windows Media holder, so neither type hides
             // it. The Windows Media, QuickTime, Flash and web holders are null-checked because
             // their creation in the constructor can fail and leave them null.
-            if (SelectedSign != SignTypes.WMVideo && SelectedSign != SignTypes.MediaStream && MyInfoWMVideo != null && MyInfoWMVideo.Visible)
+            if (SelectedType != SignTypes.WMVideo && SelectedType != SignTypes.MediaStream && MyInfoWMVideo != null && MyInfoWMVideo.Visible)
             {
                 if (MyInfoWMVideo.InvokeRequired)
                     MyInfoWMVideo.Invoke(new VBool(MyInfoWMVideo.SetVisible), new object[] { false });
                 else
                     MyInfoWMVideo.SetVisible(false);
             }
-            if (SelectedSign != SignTypes.QTVideo && MyInfoQTVideo != null && MyInfoQTVideo.Visible)
+            if (SelectedType != SignTypes.QTVideo && MyInfoQTVideo != null && MyInfoQTVideo.Visible)
             {
                 if (MyInfoQTVideo.InvokeRequired)
                     MyInfoQTVideo.Invoke(new VBool(MyInfoQTVideo.SetVisible), new object[] { false });
                 else
                     MyInfoQTVideo.SetVisible(false);
             }
-            if (SelectedSign != SignTypes.Clock && MyInfoClock.Visible)
+            if (SelectedType != SignTypes.Clock && MyInfoClock.Visible)
             {
                 if (MyInfoClock.InvokeRequired)
                     MyInfoClock.Invoke(new VBool(MyInfoClock.SetVisible), new object[] { false });
                 else
                     MyInfoClock.SetVisible(false);
             }
-            if (SelectedSign != SignTypes.Image && MyInfoPicture.Visible)
+            if (SelectedType != SignTypes.Image && MyInfoPicture.Visible)
             {
                 if (MyInfoPicture.InvokeRequired)
                     MyInfoPicture.Invoke(new VBool(MyInfoPicture.SetVisible), new object[] { false });
                 else
                     MyInfoPicture.SetVisible(false);
             }
-            if (SelectedSign != SignTypes.TextEffect && MyInfoEffect.Visible)
+            if (SelectedType != SignTypes.TextEffect && MyInfoEffect.Visible)
             {
                 if (MyInfoEffect.InvokeRequired)
                     MyInfoEffect.Invoke(new VBool(MyInfoEffect.SetVisible), new object[] { false });
                 else
                     MyInfoEffect.SetVisible(false);
             }
-            if (SelectedSign != SignTypes.TimeDate && MyInfoTimeDate.Visible)
+            if (SelectedType != SignTypes.TimeDate && MyInfoTimeDate.Visible)
             {
                 if (MyInfoTimeDate.InvokeRequired)
                     MyInfoTimeDate.Invoke(new VBool(MyInfoTimeDate.SetVisible), new object[] { false });
                 else
                     MyInfoTimeDate.SetVisible(false);
             }
-            if (SelectedSign != SignTypes.Weather && MyInfoWeather.Visible)
+            if (SelectedType != SignTypes.Weather && MyInfoWeather.Visible)
             {
                 if (MyInfoWeather.InvokeRequired)
                     MyInfoWeather.Invoke(new VBool(MyInfoWeather.SetVisible), new object[] { false });
                 else
                     MyInfoWeather.SetVisible(false);
             }
-            if (SelectedSign != SignTypes.News && MyInfoNews.Visible)
+            if (SelectedType != SignTypes.News && MyInfoNews.Visible)
             {
                 if (MyInfoNews.InvokeRequired)
                     MyInfoNews.Invoke(new VBool(MyInfoNews.SetVisible), new object[] { false });
                 else
                     MyInfoNews.SetVisible(false);
             }
-            if (SelectedSign != SignTypes.Web && MyInfoWeb != null && MyInfoWeb.Visible)
+            if (SelectedType != SignTypes.Web && MyInfoWeb != null && MyInfoWeb.Visible)
             {
                 if (MyInfoWeb.InvokeRequired)
                     MyInfoWeb.Invoke(new VBool(MyInfoWeb.SetVisible), new object[] { false });
                 else
                     MyInfoWeb.SetVisible(false);
             }
-            if (SelectedSign != SignTypes.Flash && MyInfoFlash != null && MyInfoFlash.Visible)
+            if (SelectedType != SignTypes.Flash && MyInfoFlash != null && MyInfoFlash.Visible)
             {
                 if (MyInfoFlash.InvokeRequired)
                     MyInfoFlash.Invoke(new VBool(MyInfoFlash.SetVisible), new object[] { false });
