@@ -148,20 +148,19 @@ namespace Teltevex.Signage.Signs {
             e.Graphics.DrawImage(Logo, CentreX - Logo.Width / 2, CentreY - 65, Logo.Width, Logo.Height);
 
             float x = ClockRadius * 0.54f;
-            float ny = 0;
             float nx = 0;
+            float ny = 0;
             int n = 0;
 
             // Angle 0 points to 3 o'clock and grows clockwise because y runs downward, so n=0 is
-            // the 3 o'clock dot. ny holds the x coordinate and nx the y. The dot radius is
-            // 195*0.54, about 105.
+            // the 3 o'clock dot. The dot radius is 195*0.54, about 105.
             for (n = 0; n < 12; n++) {
-                ny = CentreX + (float)(x * Math.Cos(2.0 * Math.PI * ((float)n / 12f)));
-                nx = CentreY + (float)(x * Math.Sin(2.0 * Math.PI * ((float)n / 12f)));
-                e.Graphics.FillEllipse(GreyBrush, ny - 3f, nx - 3f, 6f, 6f);
+                nx = CentreX + (float)(x * Math.Cos(2.0 * Math.PI * (n / 12f)));
+                ny = CentreY + (float)(x * Math.Sin(2.0 * Math.PI * (n / 12f)));
+                e.Graphics.FillEllipse(GreyBrush, nx - 3f, ny - 3f, 6f, 6f);
 
                 // Shadow part
-                e.Graphics.FillEllipse(Shadow, ny - 3f, nx - 3f + MyBox.Height, 6f, 6f);
+                e.Graphics.FillEllipse(Shadow, nx - 3f, ny - 3f + MyBox.Height, 6f, 6f);
             }
 
             int DiskThickness = (int)(MyBox.Width * 0.2);
