@@ -214,12 +214,12 @@ namespace Teltevex.Signage.Signs {
 
             // Clock Hands
             e.Graphics.Clip = Previous;
-            Pen SecondHand = new Pen(ShadowColor, ClockCentre * 0.8f);
-            Pen SecondHandBlack = new Pen(Color.Black, ClockCentre * 0.8f);
-            SecondHand.EndCap = LineCap.ArrowAnchor;
-            SecondHandBlack.EndCap = LineCap.ArrowAnchor;
-            SecondHand.StartCap = LineCap.RoundAnchor;
-            SecondHandBlack.StartCap = LineCap.RoundAnchor;
+            Pen HourHand = new Pen(ShadowColor, ClockCentre * 0.8f);
+            Pen HourHandBlack = new Pen(Color.Black, ClockCentre * 0.8f);
+            HourHand.EndCap = LineCap.ArrowAnchor;
+            HourHandBlack.EndCap = LineCap.ArrowAnchor;
+            HourHand.StartCap = LineCap.RoundAnchor;
+            HourHandBlack.StartCap = LineCap.RoundAnchor;
 
 
             // "-3" puts 12 o'clock straight up. At 12:00, (0-3)/12 of a turn is -90°.
@@ -228,12 +228,12 @@ namespace Teltevex.Signage.Signs {
             float HourHandY = CentreY + (float)(ClockRadius *
                 0.3 * Math.Sin(2.0 * Math.PI * ((Now.Hours - 3 + (Now.Minutes / 60f)) / 12f)));
 
-            Pen HourHand = new Pen(ShadowColor, ClockCentre * 0.8f);
-            Pen HourHandBlack = new Pen(Color.Black, ClockCentre * 0.8f);
-            HourHand.EndCap = LineCap.ArrowAnchor;
-            HourHandBlack.EndCap = LineCap.ArrowAnchor;
-            HourHand.StartCap = LineCap.Round;
-            HourHandBlack.StartCap = LineCap.Round;
+            Pen MinuteHand = new Pen(ShadowColor, ClockCentre * 0.8f);
+            Pen MinuteHandBlack = new Pen(Color.Black, ClockCentre * 0.8f);
+            MinuteHand.EndCap = LineCap.ArrowAnchor;
+            MinuteHandBlack.EndCap = LineCap.ArrowAnchor;
+            MinuteHand.StartCap = LineCap.Round;
+            MinuteHandBlack.StartCap = LineCap.Round;
 
 
             float MinuteHandX = CentreX + (float)(ClockRadius *
@@ -241,12 +241,12 @@ namespace Teltevex.Signage.Signs {
             float MinuteHandY = CentreY + (float)(ClockRadius *
                 0.48 * Math.Sin(2.0 * Math.PI * ((Now.Minutes - 15 + (Now.Seconds / 60f)) / 60f)));
 
-            Pen MinuteHand = new Pen(ShadowColor, ClockCentre * 0.4f);
-            Pen MinuteHandRed = new Pen(Color.Red, ClockCentre * 0.4f);
-            MinuteHand.EndCap = LineCap.Round;
-            MinuteHandRed.EndCap = LineCap.Round;
-            MinuteHand.StartCap = LineCap.Round;
-            MinuteHandRed.StartCap = LineCap.Round;
+            Pen SecondHand = new Pen(ShadowColor, ClockCentre * 0.4f);
+            Pen SecondHandRed = new Pen(Color.Red, ClockCentre * 0.4f);
+            SecondHand.EndCap = LineCap.Round;
+            SecondHandRed.EndCap = LineCap.Round;
+            SecondHand.StartCap = LineCap.Round;
+            SecondHandRed.StartCap = LineCap.Round;
 
 
 
@@ -259,23 +259,23 @@ namespace Teltevex.Signage.Signs {
             // Shadows are drawn 1 px offset first, then the solid strokes on top. The thin red
             // stroke runs to the second position, and the thick arrowed strokes run to the hour
             // and minute positions.
-            e.Graphics.DrawLine(MinuteHand, CentreX + 1, CentreY + 1, SecondHandX + 1, SecondHandY + 1);
-            e.Graphics.DrawLine(SecondHand, CentreX + 1, CentreY + 1, HourHandX + 1, HourHandY + 1);
-            e.Graphics.DrawLine(HourHand, CentreX + 1, CentreY + 1, MinuteHandX + 1, MinuteHandY + 1);
+            e.Graphics.DrawLine(SecondHand, CentreX + 1, CentreY + 1, SecondHandX + 1, SecondHandY + 1);
+            e.Graphics.DrawLine(HourHand, CentreX + 1, CentreY + 1, HourHandX + 1, HourHandY + 1);
+            e.Graphics.DrawLine(MinuteHand, CentreX + 1, CentreY + 1, MinuteHandX + 1, MinuteHandY + 1);
 
-            e.Graphics.DrawLine(MinuteHandRed, CentreX, CentreY, SecondHandX, SecondHandY);
-            e.Graphics.DrawLine(SecondHandBlack, CentreX, CentreY, HourHandX, HourHandY);
-            e.Graphics.DrawLine(HourHandBlack, CentreX, CentreY, MinuteHandX, MinuteHandY);
+            e.Graphics.DrawLine(SecondHandRed, CentreX, CentreY, SecondHandX, SecondHandY);
+            e.Graphics.DrawLine(HourHandBlack, CentreX, CentreY, HourHandX, HourHandY);
+            e.Graphics.DrawLine(MinuteHandBlack, CentreX, CentreY, MinuteHandX, MinuteHandY);
 
             path.Dispose();
             Previous.Dispose();
             DayBrush.Dispose();
-            SecondHand.Dispose();
-            SecondHandBlack.Dispose();
             HourHand.Dispose();
             HourHandBlack.Dispose();
             MinuteHand.Dispose();
-            MinuteHandRed.Dispose();
+            MinuteHandBlack.Dispose();
+            SecondHand.Dispose();
+            SecondHandRed.Dispose();
         }
 
         protected override void OnResize(EventArgs e) {
