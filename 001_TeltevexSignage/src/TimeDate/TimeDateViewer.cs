@@ -295,8 +295,8 @@ namespace Teltevex.Signage.TimeDate
                 // minutes / 60 moves the hour hand smoothly between hours. Hours 13 to 23 wrap
                 // because cosine and sine repeat every 12 hours, so 15:00 gives 12 / 12, one full
                 // turn, which points right.
-                float VX = CenterX + (float)(ANum * 0.30 * System.Math.Cos(2 * System.Math.PI * ((Current.Hour - 3 + Current.Minute / 60f) / 12f)));
-                float VX2 = CenterY + (float)(ANum * 0.30 * System.Math.Sin(2 * System.Math.PI * ((Current.Hour - 3 + Current.Minute / 60f) / 12f)));
+                float HourX = CenterX + (float)(ANum * 0.30 * System.Math.Cos(2 * System.Math.PI * ((Current.Hour - 3 + Current.Minute / 60f) / 12f)));
+                float HourY = CenterY + (float)(ANum * 0.30 * System.Math.Sin(2 * System.Math.PI * ((Current.Hour - 3 + Current.Minute / 60f) / 12f)));
                 Pen MyPen2 = new Pen(Art.ShadowColor, Width * 0.8f);
                 Pen FPen2 = new Pen(Color.Black, Width * 0.8f);
                 MyPen2.EndCap = System.Drawing.Drawing2D.LineCap.ArrowAnchor;
@@ -305,8 +305,8 @@ namespace Teltevex.Signage.TimeDate
                 FPen2.StartCap = System.Drawing.Drawing2D.LineCap.Round;
                 // Same shift of a quarter turn, 15 minutes, with seconds added so the minute hand
                 // creeps rather than jumps.
-                float HX = CenterX + (float)(ANum * 0.48 * System.Math.Cos(2 * System.Math.PI * ((Current.Minute - 15 + Current.Second / 60f) / 60f)));
-                float HX2 = CenterY + (float)(ANum * 0.48 * System.Math.Sin(2 * System.Math.PI * ((Current.Minute - 15 + Current.Second / 60f) / 60f)));
+                float MinuteX = CenterX + (float)(ANum * 0.48 * System.Math.Cos(2 * System.Math.PI * ((Current.Minute - 15 + Current.Second / 60f) / 60f)));
+                float MinuteY = CenterY + (float)(ANum * 0.48 * System.Math.Sin(2 * System.Math.PI * ((Current.Minute - 15 + Current.Second / 60f) / 60f)));
                 Pen MyPen3 = new Pen(Art.ShadowColor, Width * 0.4f);
                 Pen FPen3 = new Pen(Color.Red, Width * 0.4f);
                 MyPen3.EndCap = System.Drawing.Drawing2D.LineCap.Round;
@@ -315,18 +315,18 @@ namespace Teltevex.Signage.TimeDate
                 FPen3.StartCap = System.Drawing.Drawing2D.LineCap.Round;
                 // Milliseconds are included so the second hand moves between the quarter-second
                 // redraws instead of stepping once per second.
-                float XX = CenterX + (float)(ANum * 0.5 * System.Math.Cos(2 * System.Math.PI * ((Current.Second - 15 + Current.Millisecond / 1000f) / 60f)));
-                float XX2 = CenterY + (float)(ANum * 0.5 * System.Math.Sin(2 * System.Math.PI * ((Current.Second - 15 + Current.Millisecond / 1000f) / 60f)));
+                float SecondX = CenterX + (float)(ANum * 0.5 * System.Math.Cos(2 * System.Math.PI * ((Current.Second - 15 + Current.Millisecond / 1000f) / 60f)));
+                float SecondY = CenterY + (float)(ANum * 0.5 * System.Math.Sin(2 * System.Math.PI * ((Current.Second - 15 + Current.Millisecond / 1000f) / 60f)));
 
-                // All three shadows are drawn first, offset down and right by OO, so that no
-                // shadow lands on top of a hand drawn later.
-                int OO = (int)(Width * 0.2f);
-                Canvas.DrawLine(MyPen3, CenterX + OO, CenterY + OO, XX + OO, XX2 + OO);
-                Canvas.DrawLine(MyPen, CenterX + OO, CenterY + OO, VX + OO, VX2 + OO);
-                Canvas.DrawLine(MyPen2, CenterX + OO, CenterY + OO, HX + OO, HX2 + OO);
-                Canvas.DrawLine(FPen3, (float)CenterX, (float)CenterY, XX, XX2);
-                Canvas.DrawLine(FPen, (float)CenterX, (float)CenterY, VX, VX2);
-                Canvas.DrawLine(FPen2, (float)CenterX, (float)CenterY, HX, HX2);
+                // All three shadows are drawn first, offset down and right by HandShadow, so that
+                // no shadow lands on top of a hand drawn later.
+                int HandShadow = (int)(Width * 0.2f);
+                Canvas.DrawLine(MyPen3, CenterX + HandShadow, CenterY + HandShadow, SecondX + HandShadow, SecondY + HandShadow);
+                Canvas.DrawLine(MyPen, CenterX + HandShadow, CenterY + HandShadow, HourX + HandShadow, HourY + HandShadow);
+                Canvas.DrawLine(MyPen2, CenterX + HandShadow, CenterY + HandShadow, MinuteX + HandShadow, MinuteY + HandShadow);
+                Canvas.DrawLine(FPen3, CenterX, CenterY, SecondX, SecondY);
+                Canvas.DrawLine(FPen, CenterX, CenterY, HourX, HourY);
+                Canvas.DrawLine(FPen2, CenterX, CenterY, MinuteX, MinuteY);
                 MyPath.Dispose();
                 BackRed.Dispose();
                 BackWhite.Dispose();
