@@ -39,7 +39,7 @@ namespace Teltevex.Signage.TimeDate
     private int Duration = 20;
     private int Count = 0;
     private bool ShowDate = true;
-    private bool TwentFourHour = true;
+    private bool TwentyFourHour = true;
     private string Style = "Flip";
     private System.Threading.Timer MyTimer = null;
 
@@ -86,7 +86,7 @@ namespace Teltevex.Signage.TimeDate
         if (Duration < 2)
           Duration = 2;
         ShowDate = NewMedia.ShowDate;
-        TwentFourHour = NewMedia.TwentyFourHour;
+        TwentyFourHour = NewMedia.TwentyFourHour;
         Style = NewMedia.Style;
         BackgroundColor = NewMedia.BackColor;
         CurrentImage = NewMedia.GetImage();
@@ -172,7 +172,7 @@ namespace Teltevex.Signage.TimeDate
         // The clock gets a centered square 70% of the control height, for example 756 px on a 1080
         // px screen.
         int SpaceSize = (int)(Height * 0.7);
-        DrawTimeDate(e.Graphics, new Rectangle((Width - SpaceSize) / 2, (Height - SpaceSize) / 2, SpaceSize, SpaceSize), Style, ShowDate, TwentFourHour);
+        DrawTimeDate(e.Graphics, new Rectangle((Width - SpaceSize) / 2, (Height - SpaceSize) / 2, SpaceSize, SpaceSize), Style, ShowDate, TwentyFourHour);
         // The base paint runs after the clock, so whatever it draws lies over the clock.
         if(SelfTransition)
             base.OnPaint(e);
