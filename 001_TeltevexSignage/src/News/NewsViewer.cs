@@ -185,10 +185,10 @@ namespace Teltevex.Signage.News
 
                     // Bubble sort, newest first. Only pairs with the older story in front are
                     // swapped, so stories with equal dates keep their feed order.
-                    bool Sorted = false;
+                    bool Swapped = false;
                     do
                     {
-                        Sorted = false;
+                        Swapped = false;
                         for (int i = 0; i < Stories.Count - 1; i++)
                         {
                             NewsStory S1 = (NewsStory)Stories[i];
@@ -197,10 +197,10 @@ namespace Teltevex.Signage.News
                             {
                                 Stories[i] = S2;
                                 Stories[i + 1] = S1;
-                                Sorted = true;
+                                Swapped = true;
                             }
                         }
-                    } while (Sorted);
+                    } while (Swapped);
                 }
 
                 // This timer fires after Duration seconds. OnTick disposes it on the first call,
@@ -535,20 +535,20 @@ namespace Teltevex.Signage.News
                         Font F;
                         Size StrS;
 
-                        bool AnyTruncated = false;
+                        bool Fitted = false;
 
                         // Each pass measures at the current size and then shrinks the size by 10%.
-                        // AnyTruncated receives MeasureAroundBox's Fitted, so the loop ends on the
+                        // MeasureAroundBox sets Fitted, so the loop ends on the
                         // first measurement where the text fits, or once the size is 12 or less. F
                         // keeps the font of the last measurement, not the shrunk Size.
                         do
                         {
                             F = Style.GetFont(Size);
 
-                            StrS = TextArt.MeasureAroundBox(CurrentStory.Description, F, e.Graphics, new Size(Sx, His), R.Width - 6, false, Height1, ref AnyTruncated);
+                            StrS = TextArt.MeasureAroundBox(CurrentStory.Description, F, e.Graphics, new Size(Sx, His), R.Width - 6, false, Height1, ref Fitted);
 
                             Size *= 0.9f;
-                        } while (!AnyTruncated && Size > 12);
+                        } while (!Fitted && Size > 12);
                         TextArt.DrawAroundBox(CurrentStory.Description, F, Brushes.White, e.Graphics, new Point(R.Left + 3, R.Top + ImageBottom), new Size(Sx, His), R.Width - 6, false, Height1);
                     }
                 }
@@ -615,14 +615,14 @@ namespace Teltevex.Signage.News
             // its age (bottom quarter); the picture follows, then the text.
             Rectangle TitleArea = new Rectangle(R.Left + 1, R.Top + 1, ModeWidth - 2, (int)(R.Height * 0.75) - 2);
             // The font size grows with the title area. Example: 382×148 gives 53.
-            float Radius = (TitleArea.Width + TitleArea.Height) * 0.1f;
-            Art.DrawTextInMiddle(Canvas, Story.Title, Radius, Art.ShadowBrush, new Rectangle(TitleArea.Left + 2, TitleArea.Top + 2, TitleArea.Width, TitleArea.Height));
-            Art.DrawTextInMiddle(Canvas, Story.Title, Radius, Brushes.White, TitleArea);
+            float TitleSize = (TitleArea.Width + TitleArea.Height) * 0.1f;
+            Art.DrawTextInMiddle(Canvas, Story.Title, TitleSize, Art.ShadowBrush, new Rectangle(TitleArea.Left + 2, TitleArea.Top + 2, TitleArea.Width, TitleArea.Height));
+            Art.DrawTextInMiddle(Canvas, Story.Title, TitleSize, Brushes.White, TitleArea);
 
 
             Rectangle DateArea = new Rectangle(R.Left, R.Top + (int)(R.Height * 0.75), ModeWidth, (int)(R.Height * 0.25));
 
-            Art.DrawTextInMiddle(Canvas, ToRecentDate(Story.PubDate), Radius * 0.6f, DateBrush, DateArea);
+            Art.DrawTextInMiddle(Canvas, ToRecentDate(Story.PubDate), TitleSize * 0.6f, DateBrush, DateArea);
 
 
             // The picture column is 11% of the width, or 16% in the narrower layout.
@@ -635,17 +635,17 @@ namespace Teltevex.Signage.News
                 Font F;
                 Size StrS;
 
-                bool AnyTruncated = false;
+                bool Fitted = false;
 
                 Rectangle R2 = new Rectangle(R.Left + ModeWidth + ImageWidth, R.Top + 1, R.Width - ModeWidth - ImageWidth - 3, R.Height - 2);
                 do
                 {
                     F = Style.GetFont(Size);
 
-                    StrS = TextArt.MeasureAroundBox(Story.Description, F, Canvas, new Size(0, 0), R2.Width, false, R2.Height, ref AnyTruncated);
+                    StrS = TextArt.MeasureAroundBox(Story.Description, F, Canvas, new Size(0, 0), R2.Width, false, R2.Height, ref Fitted);
 
                     Size *= 0.9f;
-                } while (!AnyTruncated && Size > 12);
+                } while (!Fitted && Size > 12);
                 // The text is centred vertically in R2 using the measured height.
                 TextArt.DrawAroundBox(Story.Description, F, Brushes.White, Canvas, new Point(R2.Left, R2.Top + (R2.Height - StrS.Height) / 2), new Size(0, 0), R2.Width, false, R2.Height);
             }
