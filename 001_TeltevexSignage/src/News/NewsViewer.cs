@@ -458,11 +458,11 @@ namespace Teltevex.Signage.News
                         Rectangle R;
                         if (High)
                         {
-                            R = new Rectangle(1, Available + (int)(TitleHeight) + (int)(BlogHeight * r), Width - 3, (int)(BlogHeight - Available));
+                            R = new Rectangle(1, Available + TitleHeight + (int)(BlogHeight * r), Width - 3, (int)(BlogHeight - Available));
                         }
                         else
                         {
-                            R = new Rectangle(Available + (int)(BlogWidth * c), Available + (int)(TitleHeight) + (int)(BlogHeight * r), (int)(BlogWidth - Available), (int)(BlogHeight - Available));
+                            R = new Rectangle(Available + (int)(BlogWidth * c), Available + TitleHeight + (int)(BlogHeight * r), (int)(BlogWidth - Available), (int)(BlogHeight - Available));
                         }
 
                         // An angle of 90 runs the gradient from top to bottom. The brush rectangle
@@ -493,10 +493,10 @@ namespace Teltevex.Signage.News
                         // ImageBottom is measured from the card top; picture and text both start
                         // there, below the date.
                         int ImageBottom = DateArea.Bottom - R.Top;
-                        int Sx = 6;
+                        int BoxWidth = 6;
                         float Scale = 1.0f;
 
-                        int His = 0;
+                        int BoxHeight = 0;
 
                         // Pictures are drawn only in landscape cards.
                         if (!High)
@@ -522,10 +522,10 @@ namespace Teltevex.Signage.News
 
                             e.Graphics.DrawImage(CurrentStory.Image, R.Left + 6, R.Top + ImageBottom, (int)(CurrentStory.Image.Width * Scale), (int)(CurrentStory.Image.Height * Scale));
 
-                            // Sx and His give the box the text flows around: the picture width
-                            // plus a 10-pixel gap, and the picture height.
-                            Sx = 10 + (int)(CurrentStory.Image.Width * Scale);
-                            His = (int)(CurrentStory.Image.Height * Scale);
+                            // BoxWidth and BoxHeight give the box the text flows around: the picture
+                            // width plus a 10-pixel gap, and the picture height.
+                            BoxWidth = 10 + (int)(CurrentStory.Image.Width * Scale);
+                            BoxHeight = (int)(CurrentStory.Image.Height * Scale);
                         }
 
                         // The starting font size is 3.5% of card width plus height. Example: a
@@ -545,11 +545,11 @@ namespace Teltevex.Signage.News
                         {
                             F = Style.GetFont(Size);
 
-                            StrS = TextArt.MeasureAroundBox(CurrentStory.Description, F, e.Graphics, new Size(Sx, His), R.Width - 6, false, Height1, ref Fitted);
+                            StrS = TextArt.MeasureAroundBox(CurrentStory.Description, F, e.Graphics, new Size(BoxWidth, BoxHeight), R.Width - 6, false, Height1, ref Fitted);
 
                             Size *= 0.9f;
                         } while (!Fitted && Size > 12);
-                        TextArt.DrawAroundBox(CurrentStory.Description, F, Brushes.White, e.Graphics, new Point(R.Left + 3, R.Top + ImageBottom), new Size(Sx, His), R.Width - 6, false, Height1);
+                        TextArt.DrawAroundBox(CurrentStory.Description, F, Brushes.White, e.Graphics, new Point(R.Left + 3, R.Top + ImageBottom), new Size(BoxWidth, BoxHeight), R.Width - 6, false, Height1);
                     }
                 }
             }
