@@ -454,15 +454,15 @@ namespace Teltevex.Signage.Signs
                     {
                         case TextEffects.FadeAcross:
                             LetterI = x;
-                            // Integer division: a 10-letter line gives AC 25 and BD 5. In the first
+                            // Integer division: a 10-letter line gives steps of 25 and 5. In the first
                             // half, letter i starts to appear once EfPerTemp passes i, so the fade
                             // sweeps left to right. The second half fades the letters out in the same
                             // order. Clamping keeps alpha within 0 to 255 and the shadow within 0 to
                             // 50.
-                            float AC = 255 / EText.Length;
-                            float BD = 50 / EText.Length;
-                            int ACNT = 255;
-                            int BDNT = 255;
+                            float AlphaStep = 255 / EText.Length;
+                            float ShadowStep = 50 / EText.Length;
+                            int Alpha = 255;
+                            int ShadowAlpha = 255;
                             int NumFade = EText.Length * 2;
                             EfPerTemp = 0;
                             for (int i = 0; i < EText.Length; i++)
@@ -470,34 +470,34 @@ namespace Teltevex.Signage.Signs
                                 if (EffectPercent < 0.5)
                                 {
                                     EfPerTemp = (EffectPercent) * NumFade * 2f;
-                                    ACNT = (int)Math.Round(AC * (EfPerTemp - i));
-                                    BDNT = (int)Math.Round(BD * (EfPerTemp - i));
+                                    Alpha = (int)Math.Round(AlphaStep * (EfPerTemp - i));
+                                    ShadowAlpha = (int)Math.Round(ShadowStep * (EfPerTemp - i));
                                 }
                                 else
                                 {
                                     EfPerTemp = ((EffectPercent - 0.5f) * NumFade * 2f);
-                                    ACNT = 255 - (int)Math.Round(AC * (EfPerTemp - i));
-                                    BDNT = 50 - (int)Math.Round(BD * (EfPerTemp - i));
+                                    Alpha = 255 - (int)Math.Round(AlphaStep * (EfPerTemp - i));
+                                    ShadowAlpha = 50 - (int)Math.Round(ShadowStep * (EfPerTemp - i));
                                 }
-                                if (ACNT > 255)
+                                if (Alpha > 255)
                                 {
-                                    ACNT = 255;
+                                    Alpha = 255;
                                 }
-                                else if (ACNT < 0)
+                                else if (Alpha < 0)
                                 {
-                                    ACNT = 0;
+                                    Alpha = 0;
                                 }
-                                if (BDNT > 50)
+                                if (ShadowAlpha > 50)
                                 {
-                                    BDNT = 50;
+                                    ShadowAlpha = 50;
                                 }
-                                else if (BDNT < 0)
+                                else if (ShadowAlpha < 0)
                                 {
-                                    BDNT = 0;
+                                    ShadowAlpha = 0;
                                 }
 
-                                EffectBrush = new SolidBrush(Color.FromArgb(ACNT, ForeColor));
-                                Shadow = new SolidBrush(Color.FromArgb(BDNT, Color.Black));
+                                EffectBrush = new SolidBrush(Color.FromArgb(Alpha, ForeColor));
+                                Shadow = new SolidBrush(Color.FromArgb(ShadowAlpha, Color.Black));
 
                                 string Temp = EText[i].ToString();
                                 Size TempSize = e.Graphics.MeasureString(Temp, EffectFont, 1000, Art.SFormat).ToSize();
