@@ -258,13 +258,13 @@ namespace Teltevex.Signage.Signs
             // note: (Duration - 1.1) * 1000 / lines = milliseconds for each line
             float LetterTime = (Duration - 1.1f) * 1000f / EffectText.Length;
 
-            int x = (int)Math.Floor((double)((EffectTime - 1000) / LetterTime));
+            int LineIndex = (int)Math.Floor((EffectTime - 1000) / LetterTime);
             // EffectPercent is the fraction (0 to under 1) of the current line's time already
             // spent. Every effect in OnPaint is driven by it.
-            EffectPercent = (float)(EffectTime - 1000 - x * LetterTime) / LetterTime;
+            EffectPercent = (EffectTime - 1000 - LineIndex * LetterTime) / LetterTime;
 
-            // Only one line is advanced per tick, even if x has moved further.
-            if (TextPos < x)
+            // Only one line is advanced per tick, even if LineIndex has moved further.
+            if (TextPos < LineIndex)
             {
                 NextText();
             }
