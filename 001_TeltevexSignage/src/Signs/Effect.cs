@@ -352,7 +352,7 @@ namespace Teltevex.Signage.Signs
                             // The line enters at the right edge at 0 and has fully left past the left
                             // edge at 1. Example: with Width 1000 and text 500 wide, halfway gives x =
                             // 1000 - 0.5 * 1500 = 250.
-                            x = (int)Math.Round((double)(Width - EffectPercent * (StringSize.Width + Width)));
+                            x = (int)Math.Round(Width - EffectPercent * (StringSize.Width + Width));
                             break;
                         case TextEffects.MarqueePause:
                             // The first half eases the text in to the centre, and the second half
@@ -361,11 +361,11 @@ namespace Teltevex.Signage.Signs
                             float HalfTime = (StringSize.Width + Width) / 2f;
                             if (EffectPercent < 0.5)
                             {
-                                x = (int)Math.Round((double)(Width - (Bend(EffectPercent, false) * 2f * HalfTime)));
+                                x = (int)Math.Round(Width - (Bend(EffectPercent, false) * 2f * HalfTime));
                             }
                             else
                             {
-                                x = (int)Math.Round((double)((Width - StringSize.Width) / 2 - (Bend(EffectPercent - 0.5f, true) * 2f * HalfTime)));
+                                x = (int)Math.Round((Width - StringSize.Width) / 2 - (Bend(EffectPercent - 0.5f, true) * 2f * HalfTime));
                             }
                             break;
                         case TextEffects.Shake:
@@ -395,7 +395,7 @@ namespace Teltevex.Signage.Signs
                             }
                             break;
                         case TextEffects.MarqueeBlink:
-                            x = (int)Math.Round((double)(Width - EffectPercent * (StringSize.Width + Width)));
+                            x = (int)Math.Round(Width - EffectPercent * (StringSize.Width + Width));
                             // Each line is cut into 30 slices and every third one is hidden, giving
                             // ten blinks per line. Slow blink uses 12 slices, giving four.
                             if ((int)(EffectPercent * 30) % 3 == 0)
@@ -410,7 +410,7 @@ namespace Teltevex.Signage.Signs
                             }
                             break;
                         case TextEffects.MarqueeSlowBlink:
-                            x = (int)Math.Round((double)(Width - EffectPercent * (StringSize.Width + Width)));
+                            x = (int)Math.Round(Width - EffectPercent * (StringSize.Width + Width));
                             if ((int)(EffectPercent * 12) % 3 == 0)
                             {
                                 EffectBrush = Brushes.Transparent;
@@ -510,7 +510,7 @@ namespace Teltevex.Signage.Signs
                         case TextEffects.Spring:
                             NumFade = EText.Length;
                             int TempPos = 0;
-                            x = (int)Math.Round((double)(Width - EffectPercent * (StringSize.Width + Width)));
+                            x = (int)Math.Round(Width - EffectPercent * (StringSize.Width + Width));
                             LetterI = x;
                             for (int i = 0; i < EText.Length; i++)
                             {
@@ -520,13 +520,13 @@ namespace Teltevex.Signage.Signs
                                     // nothing at the half. In the second half, they open again while
                                     // the row shifts left. Example: 5 letters start 50 px apart.
                                     EfPerTemp = Bend(EffectPercent, false) * NumFade;
-                                    TempPos = (int)Math.Round((double)(LetterI + i * (NumFade - EfPerTemp * 2f) * 10.0f));
+                                    TempPos = (int)Math.Round(LetterI + i * (NumFade - EfPerTemp * 2f) * 10.0f);
                                 }
                                 else
                                 {
                                     EfPerTemp = Bend(EffectPercent - 0.5f, true) * NumFade;
-                                    TempPos = (int)Math.Round((double)(LetterI + i * (EfPerTemp * 2f) * 10f -
-                                        (10.0f * NumFade * (EfPerTemp * 2f))));
+                                    TempPos = (int)Math.Round(LetterI + i * (EfPerTemp * 2f) * 10f -
+                                        (10.0f * NumFade * (EfPerTemp * 2f)));
                                 }
                                 string Temp = EText[i].ToString();
                                 Size TempSize = e.Graphics.MeasureString(Temp, EffectFont, 1000, Art.SFormat).ToSize();
@@ -548,7 +548,7 @@ namespace Teltevex.Signage.Signs
                                 // Each letter bobs by up to 10% of its height on a cosine of its index
                                 // plus the tick count. The tick term repeats every 15 ticks, or 750
                                 // ms.
-                                TempYPos = y + (int)(((double)TempSize.Height * 0.10d) * Math.Cos((double)((i + (EffectTime / 50) % 15) * 0.41653335f)));
+                                TempYPos = y + (int)((TempSize.Height * 0.10d) * Math.Cos((i + (EffectTime / 50) % 15) * 0.41653335f));
                                 e.Graphics.DrawString(Temp, EffectFont, Shadow, (float)(LetterI + ShadowOffset),
                                     (float)(TempYPos + ShadowOffset), Art.SFormat);
                                 e.Graphics.DrawString(Temp, EffectFont, EffectBrush, LetterI, TempYPos, Art.SFormat);
