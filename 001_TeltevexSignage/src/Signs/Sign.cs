@@ -49,10 +49,10 @@ namespace Teltevex.Signage.Signs
             MyMedia = NewNode["Media"];
 
             // this is where it's different than for the XmlNode constructor.
-            int NewLength = MyMedia.LastIndexOf('.');
-            if (NewLength > -1)
+            int DotIndex = MyMedia.LastIndexOf('.');
+            if (DotIndex > -1)
             {
-                if (MyMedia.Substring(NewLength + 1).ToLower() == "xml")
+                if (MyMedia.Substring(DotIndex + 1).ToLower() == "xml")
                 {
                     // The XML media file is downloaded into the media folder before SetType runs,
                     // because SetType reads it from there. Without this download, only a copy
@@ -260,10 +260,10 @@ namespace Teltevex.Signage.Signs
         {
             // The type comes from the text after the last dot, ignoring case, so "Promo.JPG" gives
             // "jpg". A name with no dot, or an unlisted extension, leaves SignType at None.
-            int NewLength = MyMedia.LastIndexOf('.');
-            if (NewLength > -1)
+            int DotIndex = MyMedia.LastIndexOf('.');
+            if (DotIndex > -1)
             {
-                switch (MyMedia.Substring(NewLength + 1).ToLower())
+                switch (MyMedia.Substring(DotIndex + 1).ToLower())
                 {
                     case "xml":
                         // An XML sign whose file is not yet in the media folder gets no details
