@@ -171,17 +171,17 @@ namespace Teltevex.Signage.Signs
                 float PrevTrans = TickerTrans;
 
                 // Each slide takes a tenth of the time. Example: Duration 20 gives FullTime 20000
-                // and Effect 2000. At 1000 ms TickerTrans is 0.5 (half a width to the right); at
+                // and SlideTime 2000. At 1000 ms TickerTrans is 0.5 (half a width to the right); at
                 // 19000 ms it is -0.5.
-                int Effect = FullTime / 10;
+                int SlideTime = FullTime / 10;
 
-                if (Ellapsed < Effect)
+                if (Ellapsed < SlideTime)
                 {
-                    TickerTrans = 1.0f - ((float)Ellapsed / (float)Effect);
+                    TickerTrans = 1.0f - ((float)Ellapsed / (float)SlideTime);
                 }
-                else if (Ellapsed > FullTime - Effect)
+                else if (Ellapsed > FullTime - SlideTime)
                 {
-                    TickerTrans = (float)(FullTime - Ellapsed) / (float)Effect - 1;
+                    TickerTrans = (float)(FullTime - Ellapsed) / (float)SlideTime - 1;
                 }
                 else
                 {
