@@ -61,7 +61,7 @@ namespace Teltevex.Signage.Weather
     string Title = null;
 
     System.Threading.Timer MyTimer;
-    EventHandler h = null;
+    EventHandler _Ended = null;
     int MyDuration = 0;
 
     WeatherTypes MyWeatherType = WeatherTypes.BBC;
@@ -74,9 +74,9 @@ namespace Teltevex.Signage.Weather
 
     public event EventHandler Ended 
     {
-      // Handlers are kept in h so LoadFeed and OnTick can raise Ended directly.
-      add { h = (EventHandler)Delegate.Combine(h, value); }
-      remove { h = (EventHandler)Delegate.Remove(h, value); }
+      // Handlers are kept in _Ended so LoadFeed and OnTick can raise Ended directly.
+      add { _Ended = (EventHandler)Delegate.Combine(_Ended, value); }
+      remove { _Ended = (EventHandler)Delegate.Remove(_Ended, value); }
     }
 
     public WeatherViewer(bool Trans)
@@ -277,8 +277,8 @@ namespace Teltevex.Signage.Weather
       }
       catch
       {
-        if (h != null)
-          h(this, null);
+        if (_Ended != null)
+          _Ended(this, null);
         return;
       }
 
@@ -370,8 +370,8 @@ namespace Teltevex.Signage.Weather
         MyTimer.Dispose();
         MyTimer = null;
       }
-      if (h != null)
-        h(this, null);
+      if (_Ended != null)
+        _Ended(this, null);
     }
     #endregion
 
