@@ -749,7 +749,7 @@ namespace Teltevex.Signage.Weather
       return Symbol;
     }
 
-    private Bitmap GetT(int Temp)
+    private Bitmap GetThermometer(int Temp)
     {
       // The thermometer uses 8-degree bands in Celsius, while the background uses finer 4-degree
       // bands. For example, 18 gives TWarm here and ColdWarmWarmBack there.
@@ -989,7 +989,7 @@ namespace Teltevex.Signage.Weather
 
     private void RenderSingleTemp(Graphics Canvas, Rectangle Box, string Text, int TempC, string Temp, string TempF)
     {
-      Bitmap TIcon = GetT(TempC);
+      Bitmap TIcon = GetThermometer(TempC);
       Rectangle TBox = new Rectangle(Box.Left, Box.Top, (int)(Box.Width * 0.35), Box.Height);
       Rectangle HBox = new Rectangle(Box.Left + (int)(Box.Width * 0.35), Box.Top + (int)(Box.Height * 0.1), (int)(Box.Width * 0.65), (int)(Box.Height * 0.25));
       Rectangle TtBox = new Rectangle(Box.Left + (int)(Box.Width * 0.35), Box.Top + (int)(Box.Height * 0.35), (int)(Box.Width * 0.65), (int)(Box.Height * 0.3));
