@@ -53,7 +53,7 @@ namespace Teltevex.Signage.Weather
 				string Keyword = null;
 				string Bit = null;
 				string Comment = null;
-                bool HasMoreThanToday = false;
+                bool IsLive = false;
 
 				if (NewWeatherType == WeatherTypes.WXBug)
 				{
@@ -69,7 +69,7 @@ namespace Teltevex.Signage.Weather
                                 // here.
                                 if (Title.StartsWith("Live Conditions from "))
                                 {
-                                    HasMoreThanToday = true;
+                                    IsLive = true;
                                     this.Title = this.Title.Substring("Live Conditions from ".Length);
                                 }
                                 else
@@ -89,7 +89,7 @@ namespace Teltevex.Signage.Weather
 									m = Keyword.IndexOf("</b>",k);
                                     if (m > -1)
                                     {
-                                        if (HasMoreThanToday)
+                                        if (IsLive)
                                         {
                                             this.Overview = Keyword.Substring(k + 3, m - k - 3);
                                         }
@@ -99,7 +99,7 @@ namespace Teltevex.Signage.Weather
                                         }
                                     }
 								}
-                                if (HasMoreThanToday)
+                                if (IsLive)
                                 {
                                     // Reads each "<b>Label:</b>value&nbsp;" pair in turn, starting
                                     // after the previous one. The loop stops when no further "<b>"
