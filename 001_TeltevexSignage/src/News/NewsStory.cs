@@ -110,7 +110,7 @@ namespace Teltevex.Signage.News
             int Pos;
             int Pos2;
             StringBuilder sb = new StringBuilder();
-            string Temp = null;
+            string TagWord = null;
 
             for (int i = 0; i < Value.Length; i++)
             {
@@ -118,7 +118,7 @@ namespace Teltevex.Signage.News
                 if (ch == '<' && InQuotes == false)
                 {
                     InTag = true;
-                    Temp = null;
+                    TagWord = null;
                     InScript = false;
                 } 
                 else if (ch == '>' && InQuotes == false)
@@ -142,9 +142,9 @@ namespace Teltevex.Signage.News
                         // line break, while "<br />" does.
                         if (ch == ' ')
                         {
-                            if (Temp != null)
+                            if (TagWord != null)
                             {
-                                switch (Temp.ToLower())
+                                switch (TagWord.ToLower())
                                 {
                                     case "img":
                                         if (MyImage == null)
@@ -187,12 +187,12 @@ namespace Teltevex.Signage.News
                                 }
                                 // Text after the first space builds up again and is tested at the
                                 // next space.
-                                Temp = "";
+                                TagWord = "";
                             }
                         }
                         else
                         {
-                            Temp += ch;
+                            TagWord += ch;
                         }
                     }
 
@@ -232,20 +232,20 @@ namespace Teltevex.Signage.News
             char ch;
             StringBuilder Out = new StringBuilder();
             bool Spec = false;
-            string Temp = null;
+            string Entity = null;
             for (int i = 0; i < Value.Length; i++)
             {
                 ch = Value[i];
                 if (Spec == false && ch == '&')
                 {
                     Spec = true;
-                    Temp = "&";
+                    Entity = "&";
                 }
                 else if (ch == ';' && Spec == true)
                 {
-                    Temp += ";";
+                    Entity += ";";
                     Spec = false;
-                    switch (Temp.ToLower())
+                    switch (Entity.ToLower())
                     {
                         case "&quot;":
                             Out.Append("\"");
@@ -275,21 +275,21 @@ namespace Teltevex.Signage.News
                             // A numeric entity needs at least one character between "&#" and ";";
                             // after "&#x" the digits are hexadecimal, so "&#xE9;" is "&#233;".
                             // The value is cast to char, so only its low 16 bits are kept.
-                            if (Temp.Length > 3 && Temp[1] == '#')
+                            if (Entity.Length > 3 && Entity[1] == '#')
                             {
-                                int z = Char.ToLower(Temp[2]) == 'x' ? Convert.ToInt32(Temp.Substring(3, Temp.Length - 4), 16) : Tools.ToInt(Temp.Substring(2, Temp.Length - 3));
+                                int z = Char.ToLower(Entity[2]) == 'x' ? Convert.ToInt32(Entity.Substring(3, Entity.Length - 4), 16) : Tools.ToInt(Entity.Substring(2, Entity.Length - 3));
                                 Out.Append(((char)z).ToString());
                             }
                             else
                             {
-                                Out.Append(Temp);
+                                Out.Append(Entity);
                             }
                             break;
                     }
                 }
                 else if (Spec == true)
                 {
-                    Temp += ch;
+                    Entity += ch;
                 }
                 else if (Spec == false)
                 {
@@ -299,7 +299,7 @@ namespace Teltevex.Signage.News
             // An entity left open at the end of the text is copied through as it stands.
             if (Spec == true)
             {
-                Out.Append(Temp);
+                Out.Append(Entity);
             }
             return Out.ToString();
         }
