@@ -499,12 +499,12 @@ namespace Teltevex.Signage.Signs
                                 EffectBrush = new SolidBrush(Color.FromArgb(Alpha, ForeColor));
                                 Shadow = new SolidBrush(Color.FromArgb(ShadowAlpha, Color.Black));
 
-                                string Temp = EText[i].ToString();
-                                Size TempSize = e.Graphics.MeasureString(Temp, EffectFont, 1000, Art.SFormat).ToSize();
-                                e.Graphics.DrawString(Temp, EffectFont, Shadow, (float)(LetterI + ShadowOffset),
+                                string Letter = EText[i].ToString();
+                                Size LetterSize = e.Graphics.MeasureString(Letter, EffectFont, 1000, Art.SFormat).ToSize();
+                                e.Graphics.DrawString(Letter, EffectFont, Shadow, (float)(LetterI + ShadowOffset),
                                         (float)(y + ShadowOffset), Art.SFormat);
-                                e.Graphics.DrawString(Temp, EffectFont, EffectBrush, LetterI, y, Art.SFormat);
-                                LetterI += TempSize.Width;
+                                e.Graphics.DrawString(Letter, EffectFont, EffectBrush, LetterI, y, Art.SFormat);
+                                LetterI += LetterSize.Width;
                             }
                             break;
                         case TextEffects.Spring:
@@ -528,12 +528,12 @@ namespace Teltevex.Signage.Signs
                                     TempPos = (int)Math.Round(LetterI + i * (EfPerTemp * 2f) * 10f -
                                         (10.0f * NumFade * (EfPerTemp * 2f)));
                                 }
-                                string Temp = EText[i].ToString();
-                                Size TempSize = e.Graphics.MeasureString(Temp, EffectFont, 1000, Art.SFormat).ToSize();
-                                e.Graphics.DrawString(Temp, EffectFont, Shadow, (float)(TempPos + ShadowOffset),
+                                string Letter = EText[i].ToString();
+                                Size LetterSize = e.Graphics.MeasureString(Letter, EffectFont, 1000, Art.SFormat).ToSize();
+                                e.Graphics.DrawString(Letter, EffectFont, Shadow, (float)(TempPos + ShadowOffset),
                                     (float)(y + ShadowOffset), Art.SFormat);
-                                e.Graphics.DrawString(Temp, EffectFont, EffectBrush, TempPos, y, Art.SFormat);
-                                LetterI += TempSize.Width;
+                                e.Graphics.DrawString(Letter, EffectFont, EffectBrush, TempPos, y, Art.SFormat);
+                                LetterI += LetterSize.Width;
                             }
                             break;
                         case TextEffects.MarqueeWave:
@@ -543,16 +543,16 @@ namespace Teltevex.Signage.Signs
                             int TempYPos = 0;
                             for (int i = 0; i < EText.Length; i++)
                             {
-                                string Temp = EText[i].ToString();
-                                Size TempSize = e.Graphics.MeasureString(Temp, EffectFont, 1000, Art.SFormat).ToSize();
+                                string Letter = EText[i].ToString();
+                                Size LetterSize = e.Graphics.MeasureString(Letter, EffectFont, 1000, Art.SFormat).ToSize();
                                 // Each letter bobs by up to 10% of its height on a cosine of its index
                                 // plus the tick count. The tick term repeats every 15 ticks, or 750
                                 // ms.
-                                TempYPos = y + (int)((TempSize.Height * 0.10d) * Math.Cos((i + (EffectTime / 50) % 15) * 0.41653335f));
-                                e.Graphics.DrawString(Temp, EffectFont, Shadow, (float)(LetterI + ShadowOffset),
+                                TempYPos = y + (int)((LetterSize.Height * 0.10d) * Math.Cos((i + (EffectTime / 50) % 15) * 0.41653335f));
+                                e.Graphics.DrawString(Letter, EffectFont, Shadow, (float)(LetterI + ShadowOffset),
                                     (float)(TempYPos + ShadowOffset), Art.SFormat);
-                                e.Graphics.DrawString(Temp, EffectFont, EffectBrush, LetterI, TempYPos, Art.SFormat);
-                                LetterI += TempSize.Width;
+                                e.Graphics.DrawString(Letter, EffectFont, EffectBrush, LetterI, TempYPos, Art.SFormat);
+                                LetterI += LetterSize.Width;
                             }
                             break;
                         default:
