@@ -261,8 +261,8 @@ namespace Teltevex.Signage.TimeDate
 
                 float DivideY = 0;
                 float DivideX = 0;
-                string VV = null;
-                Font VF = new Font("Arial", VP * 0.15f, FontStyle.Bold);
+                string Numeral = null;
+                Font NumeralFont = new Font("Arial", VP * 0.15f, FontStyle.Bold);
                 for(int CI = 0; CI < 12; CI++)
                     {
                     // An angle of 0 points at 3 o'clock and grows clockwise, because screen y
@@ -270,9 +270,9 @@ namespace Teltevex.Signage.TimeDate
                     // "12" and CI 10 gives "1".
                     DivideX = CenterX + (float)(VP * System.Math.Cos(2f * System.Math.PI * (CI / 12f)));
                     DivideY = CenterY + (float)(VP * System.Math.Sin(2f * System.Math.PI * (CI / 12f)));
-                    VV = ((CI + 2) % 12 + 1).ToString();
-                    TextSize = Canvas.MeasureString(VV, VF, Bounds.Width, Art.SFormat);
-                    Canvas.DrawString(VV, VF, Brushes.Black, DivideX - TextSize.Width / 2, DivideY - TextSize.Height / 2 + 1, Art.SFormat);
+                    Numeral = ((CI + 2) % 12 + 1).ToString();
+                    TextSize = Canvas.MeasureString(Numeral, NumeralFont, Bounds.Width, Art.SFormat);
+                    Canvas.DrawString(Numeral, NumeralFont, Brushes.Black, DivideX - TextSize.Width / 2, DivideY - TextSize.Height / 2 + 1, Art.SFormat);
                     }
 
                 if(ShowDate)
@@ -330,7 +330,7 @@ namespace Teltevex.Signage.TimeDate
                 MyPath.Dispose();
                 BackRed.Dispose();
                 BackWhite.Dispose();
-                VF.Dispose();
+                NumeralFont.Dispose();
                 MyPen.Dispose();
                 FPen.Dispose();
                 MyPen2.Dispose();
