@@ -55,9 +55,9 @@ namespace Teltevex.Signage.Signs {
         /// </summary>
         private void GetBrushes() {
 
-            int MyRadius = 300;
-            Rectangle MyBox = new Rectangle((Width - MyRadius) / 2, (Height - MyRadius) / 2 - 50,
-                MyRadius, MyRadius);
+            int BoxSize = 300;
+            Rectangle MyBox = new Rectangle((Width - BoxSize) / 2, (Height - BoxSize) / 2 - 50,
+                BoxSize, BoxSize);
 
             RedBrush.Dispose();
             RedBrush = new LinearGradientBrush(
@@ -90,9 +90,9 @@ namespace Teltevex.Signage.Signs {
             e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
             e.Graphics.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
 
-            int MyRadius = 300;
-            Rectangle MyBox = new Rectangle((Width - MyRadius) / 2, (Height - MyRadius) / 2 - 50,
-                MyRadius, MyRadius);
+            int BoxSize = 300;
+            Rectangle MyBox = new Rectangle((Width - BoxSize) / 2, (Height - BoxSize) / 2 - 50,
+                BoxSize, BoxSize);
             Rectangle ShadowBox = new Rectangle(MyBox.Left, MyBox.Bottom, MyBox.Width, MyBox.Height);
 
             // Limits drawing to the face plus one fifth of its height below it, which is the
